@@ -27,7 +27,7 @@ namespace MinigameMarathon
         public Cross(Game game, int playerIndex, int minigameIndex)
             : base(game, playerIndex, false, minigameIndex)
         {
-            for (int c = 1; c < Constants.TilesPerLine - 1; c++) { map[c, 0] = 3; map[c, Constants.TilesPerColumn - 1] = 1; }
+            for (int c = 1; c < width - 1; c++) { map[c, 0] = 3; map[c, height - 1] = 1; }
             for (int c = 0; c < 16; c++) { map[0, c] = 1; map[29, c] = 1; }
         }
         public override void Update(GameTime gameTime)
@@ -48,7 +48,7 @@ namespace MinigameMarathon
                     int xPosition = (int)position.X - 1, yPosition = (int)position.Y;
 
 
-                    if (yPosition < Constants.TilesPerColumn - 2 && Input.movingDown(yPosition > 3 && yPosition < 12, playerIndex)) //down
+                    if (yPosition < height - 2 && Input.movingDown(yPosition > 3 && yPosition < 12, playerIndex)) //down
                     {
                         characterMovingY++;
 
@@ -78,7 +78,7 @@ namespace MinigameMarathon
                     }
                     else if (xPosition > 0 && Input.movingLeft(false, playerIndex)) //left
                         characterMovingX--;
-                    else if (xPosition < Constants.TilesPerLine - 3 && Input.movingRight(false, playerIndex)) //right
+                    else if (xPosition < width - 3 && Input.movingRight(false, playerIndex)) //right
                         characterMovingX++;
                 }
                 else //if character is moving already, add to x/y movement
@@ -110,7 +110,7 @@ namespace MinigameMarathon
             //begin checking/performing death/movement of character on platforms
             if (position.Y > 3 && position.Y < 13 && characterMovingY == 0) //don't falsely kill the player as he passes across platform rows after dying - only check once his movement is completed (characterMovingY == 0)
             {
-                position.X = MathHelper.Clamp(position.X + platformSpeeds[(int)((position.Y + 1) / 2) - 2], 1.5f, Constants.TilesPerLine - 1.5f); //platforms are two rows of the map - so 5,7,9,11,13 drive 5 rows on the grid (each row is 2 pixels tall)
+                position.X = MathHelper.Clamp(position.X + platformSpeeds[(int)((position.Y + 1) / 2) - 2], 1.5f, width - 1.5f); //platforms are two rows of the map - so 5,7,9,11,13 drive 5 rows on the grid (each row is 2 pixels tall)
 
                 if (gameType != GameType.Demo)
                 {
@@ -143,8 +143,8 @@ namespace MinigameMarathon
 
 
             //platform background (draw even if it's hidden by platforms, for simpilicity/programming/no gaps in lines)
-            for (int c = 2; c < Constants.TilesPerLine - 1; c += 2)
-                for (int d = 4; d < Constants.TilesPerColumn - 3; d += 2)
+            for (int c = 2; c < width - 1; c += 2)
+                for (int d = 4; d < height - 3; d += 2)
                     drawObject(ImageType.Block, c, d, Color.Tomato, 2);
 
 
@@ -155,8 +155,8 @@ namespace MinigameMarathon
                     {
                         float x = platformX[c] + d * (platformLengths[c] + platformIntervals[c]) * 2 + e * 2;
 
-                        if ((x >= 0 && x <= Constants.TilesPerLine)) //If it's on-screen...
-                            drawObject((ImageType)(x < 1 ? 3 : x > Constants.TilesPerLine - 1 ? 2 : 0), x, c * 2 + 4, Color.White, 2);
+                        if ((x >= 0 && x <= width)) //If it's on-screen...
+                            drawObject((ImageType)(x < 1 ? 3 : x > width - 1 ? 2 : 0), x, c * 2 + 4, Color.White, 2);
                     }
 
 
@@ -191,7 +191,7 @@ namespace MinigameMarathon
                 platformX[c] = 0;
             }
 
-            position = new Vector2(Constants.TilesPerLine / 2 - 0.5f, Constants.TilesPerColumn - 2.5f);
+            position = new Vector2(width / 2 - 0.5f, height - 2.5f);
             characterMovingX = 0;
             characterMovingY = 0;
             characterBlockExplosion = 0;

@@ -102,7 +102,7 @@ namespace MinigameMarathon
             //road
             int yvar, c;
             for (c = 0; c < roadLength; c++)
-                if (c - left > 0.5f && c - left < Constants.TilesPerLine - 0.5f)
+                if (c - left > 0.5f && c - left < width - 0.5f)
                 {
                     // The last column is drawn as the finish line rather than from its block
                     // range, which is always empty.

@@ -51,15 +51,15 @@ namespace MinigameMarathon
       : base(game, playerIndex, false, minigameIndex)
     {
       // generate the map
-      for (int x = 0; x < Column; x++)
+      for (int x = 0; x < width; x++)
       {
         map[x, 0] = (int)ImageType.BlockTop;
-        map[x, Row - 1] = (int)ImageType.BlockTop;
+        map[x, height - 1] = (int)ImageType.BlockTop;
       }
-      for (int y = 0; y < Row; y++)
+      for (int y = 0; y < height; y++)
       {
         map[0, y] = (int)ImageType.BlockTop;
-        map[Column - 1, y] =(int)ImageType.BlockTop;
+        map[width - 1, y] =(int)ImageType.BlockTop;
       }
     }
 
@@ -81,12 +81,12 @@ namespace MinigameMarathon
           characterPosition += characterDirection;
           
           // collide with walls
-          if(characterPosition.X < 1.5f || characterPosition.X > Column - 1.5f)
+          if(characterPosition.X < 1.5f || characterPosition.X > width - 1.5f)
           {
             characterPosition.X -= characterDirection.X;
             characterDirection.X = -characterDirection.X;
           }
-          if(characterPosition.Y < 1.5f || characterPosition.Y > Row - 1.5f)
+          if(characterPosition.Y < 1.5f || characterPosition.Y > height - 1.5f)
           {
             characterPosition.Y -= characterDirection.Y;
             characterDirection.Y = -characterDirection.Y;
@@ -102,12 +102,12 @@ namespace MinigameMarathon
             yellowHeight[x] += speed[x];
           
           // update location if needed
-          if (redHeight[x] > Row)
-            redHeight[x] -= Row;
-          // Pipes wrap from the bottom back to the top by subtracting Row, keeping the fractional
+          if (redHeight[x] > height)
+            redHeight[x] -= height;
+          // Pipes wrap from the bottom back to the top by subtracting height, keeping the fractional
           // offset.
-          if (yellowHeight[x] > Row)
-            yellowHeight[x] -= Row;
+          if (yellowHeight[x] > height)
+            yellowHeight[x] -= height;
         }
         
         // collision
@@ -179,10 +179,10 @@ namespace MinigameMarathon
         {
           // Pipe ends use the bottom or top image while near the edge, so a pipe wrapping past the
           // border is capped.
-          drawObject((redHeight[i] < 1 ? ImageType.PipeBottom : (redHeight[i] > Row - 1 ? ImageType.PipeTop : ImageType.Block)),
+          drawObject((redHeight[i] < 1 ? ImageType.BottomHalfOfBlock : (redHeight[i] > height - 1 ? ImageType.TopHalfOfBlock : ImageType.Block)),
             columns[(int)gameType][i] * 2 + 1, redHeight[i], Color.Tomato, 2, redExplosion[i]);
 
-          drawObject((yellowHeight[i] < 1 ? ImageType.PipeBottom : (yellowHeight[i] > Row - 1 ? ImageType.PipeTop : ImageType.Block)),
+          drawObject((yellowHeight[i] < 1 ? ImageType.BottomHalfOfBlock : (yellowHeight[i] > height - 1 ? ImageType.TopHalfOfBlock : ImageType.Block)),
             columns[(int)gameType][i] * 2 + 1, yellowHeight[i], Color.Yellow, 2, yellowExplosion[i]);
         }
         

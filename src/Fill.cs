@@ -57,12 +57,12 @@ namespace MinigameMarathon
 
                 characterPosition += characterDirection;
 
-                if (characterPosition.X < 1.5f || characterPosition.X > (Constants.TilesPerLine - 1.5f))
+                if (characterPosition.X < 1.5f || characterPosition.X > (width - 1.5f))
                 {
                     characterPosition.X -= characterDirection.X;
                     characterDirection.X = -characterDirection.X;
                 }
-                if (characterPosition.Y < 1.5f || characterPosition.Y > (Constants.TilesPerColumn - 1.5f))
+                if (characterPosition.Y < 1.5f || characterPosition.Y > (height - 1.5f))
                 {
                     characterPosition.Y -= characterDirection.Y;
                     characterDirection.Y = -characterDirection.Y;
@@ -78,7 +78,7 @@ namespace MinigameMarathon
                     blockX.Add(fillX += fillDirection);
 
                     //half stepped if direction moved
-                    if (fillX > Constants.TilesPerLine - 2) { blockX[blockX.Count - 1]--; fillX--; fillDirection = -fillDirection; }
+                    if (fillX > width - 2) { blockX[blockX.Count - 1]--; fillX--; fillDirection = -fillDirection; }
                     else if (fillX < 1) { blockX[blockX.Count - 1]++; fillX++; fillDirection = -fillDirection; }
 
                     blockY.Add(0);
@@ -100,7 +100,7 @@ namespace MinigameMarathon
                 //if not blocked below and not on floor, keep falling
                 for (int c = 0; c < blockX.Count; c++)
                 {
-                    if (blockY[c] < Constants.TilesPerColumn - 2)
+                    if (blockY[c] < height - 2)
                     {
                         bool blocked = false;
 
@@ -170,7 +170,7 @@ namespace MinigameMarathon
 
                     if (blockX.Count > yellowBallsRequired || randomBool())
                     {
-                        int i = random.Next(0, Constants.TilesPerLine - 2);
+                        int i = random.Next(0, width - 2);
 
                         if (blockExplosion[i] == 0)
                             blockExplosion[i] = 1;
@@ -223,7 +223,7 @@ namespace MinigameMarathon
 
             characterExplosion = 0;
 
-            fillX = Constants.TilesPerLine - 1;
+            fillX = width - 1;
             fillDirection = -1;
 
             frame = 0;

@@ -188,7 +188,7 @@ namespace MinigameMarathon
             }
 
             //Check whether synchronising online scores
-            if (!(syncOnlineScores > 0 && Network.networkState == NetworkState.Disconnected && Game1.gameState != Game1.GameState.LoadingContent && sendDataRecipients.Count <= 0 && receiveDataPacketReaders.Count <= 0 && OnlineScores.saveRequired <= 1 && registerScoreQueue.Count <= 0))
+            if (!(syncOnlineScores > 0 && Network.networkState == Network.NetworkState.Idle && Game1.gameState != Game1.GameState.LoadingContent && sendDataRecipients.Count <= 0 && receiveDataPacketReaders.Count <= 0 && OnlineScores.saveRequired <= 1 && registerScoreQueue.Count <= 0))
             {
                 //Check whether the high scores have finished saving
                 if (OnlineScores.saveRequired == 3 && Storage.allStorageIdle())

@@ -173,7 +173,7 @@ namespace MinigameMarathon {
             spriteBatch.Draw(Storage.diskImage, Storage.diskIconPosition, Color.White);
         }
 
-        protected override void OnExiting(Object sender, System.EventArgs args) {
+        protected override void OnExiting(Object sender, ExitingEventArgs args) {
             // Lets loops on other threads see that the game is exiting.
             terminateThreads = true;
             base.OnExiting(sender, args);

@@ -1500,7 +1500,7 @@ namespace MinigameMarathon
         /// With includeDPad true, a held D-pad direction overrides the stick with a full -1 or 1.
         /// Left is checked before right.
         /// </summary>
-        public static float amountLeftThumbstickX(int playerIndex, bool includeDPad)
+        public static float amountLeftThumbstickX(int playerIndex, bool includeDPad = true)
         {
             if (includeDPad == true)
             {
@@ -1543,7 +1543,7 @@ namespace MinigameMarathon
         /// <summary>
         /// Positive Y is up, as in XNA, so D-pad up returns 1.
         /// </summary>
-        public static float amountLeftThumbstickY(int playerIndex, bool includeDPad)
+        public static float amountLeftThumbstickY(int playerIndex, bool includeDPad = true)
         {
             if (includeDPad == true)
             {

@@ -190,7 +190,7 @@ namespace MinigameMarathon
                 for (int y = 1; y < 15; y++)
                     map[x, y] = (x > 2 || y > 2) && (x < 27 || y < 13) ? 2 : 0;
 
-            if (gameType == GameType.Balanced || gameType == GameType.Tricky)
+            if (gameType == GameType.Easy || gameType == GameType.Tricky)
             {
                 // For Balanced and Tricky, cells more than 8 from the centre (15,8) outside the
                 // two corner bands become temporary walls. This carves a round open middle.
@@ -281,8 +281,8 @@ namespace MinigameMarathon
             for (int x = 1; x < 29; x++)
                 for (int y = 1; y < 15; y++)
                     if ((x > 2 || y > 2) && (x < 27 || y < 13) && map[x, y] == 0 &&
-                        (gameType == GameType.Balanced || gameType == GameType.Tricky || (
-                        gameType != GameType.Balanced && gameType != GameType.Tricky && random.Next(2) == 0)))
+                        (gameType == GameType.Easy || gameType == GameType.Tricky || (
+                        gameType != GameType.Easy && gameType != GameType.Tricky && random.Next(2) == 0)))
                     {
                         map[x, y] = 2;
                         floodFill(2, 2, 27, 13);
@@ -290,7 +290,7 @@ namespace MinigameMarathon
                             map[x, y] = 0;
                     }
 
-            if (gameType == GameType.Balanced)
+            if (gameType == GameType.Easy)
             {
                 // Balanced only: around about 3 in 4 open cells, all nearby mines are marked and
                 // then cleared, which thins the field a lot.

@@ -15,6 +15,8 @@ namespace MinigameMarathon {
 
         protected const int width = 30;
         protected const int height = 16;
+        protected const int framesSecond = 60;
+        public const int emptyCell = 0, blockCell = 1;
         /// <summary>
         /// Centre of a 128-pixel bordered cell in the blocks sheet, used as the draw origin so that
         /// block coordinates mark the middle of a sprite.
@@ -45,7 +47,7 @@ namespace MinigameMarathon {
         /// The _2Blocks to _12Blocks members must stay contiguous and in order, because drawObject
         /// and drawMap do arithmetic on them.
         /// </summary>
-        public enum ImageType { Block, Ball, LeftHalfOfBlock, RightHalfOfBlock, TopHalfOfBlock, BottomHalfOfBlock, _2Blocks, _3Blocks, _4Blocks, _5Blocks, _6Blocks, _7Blocks, _8Blocks, _9Blocks, _10Blocks, _11Blocks, _12Blocks, LeftAndRightEdgeBlocks }
+        public enum ImageType { Block, Ball, LeftHalfOfBlock, RightHalfOfBlock, TopHalfOfBlock, BottomHalfOfBlock, _2Blocks, _3Blocks, _4Blocks, _5Blocks, _6Blocks, _7Blocks, _8Blocks, _9Blocks, _10Blocks, _11Blocks, _12Blocks, LeftAndRightEdgeBlocks, Bat4 = 4, Plank2 = 4, BlockTop = 1, BlockBottomRight = 2, BlockRight = 3 }
 
         /// <summary>
         /// Indexed by minigameIndex. The order must match the order the minigames are given their
@@ -371,7 +373,10 @@ namespace MinigameMarathon {
             }
         }
 
-        protected void drawObject(ImageType imageType, float blockX, float blockY, Color colour, float scale, int explosionAmount) {
+        protected void drawObject(ImageType imageType, float blockX, float blockY) {
+            drawObject(imageType, blockX, blockY, mapColours[0]);
+        }
+        protected void drawObject(ImageType imageType, float blockX, float blockY, Color colour, float scale = 1, int explosionAmount = 0) {
             Rectangle imageSection;
             float horizontalTextureShift = 0, verticalTextureShift = 0;
             // Only exploding objects use the bordered images and the particle shader. Normal

@@ -216,7 +216,7 @@ namespace MinigameMarathon {
                     if (j == 26) {
                         Text.drawText(overallAttemptTime[i], 0, x - overallAttemptTimeWidths[i], y, Color.White * trans, Color.Black, trans * overallAttemptScale[i]);
                     }
-                    else if (GameControl.puzzleResults[j, i] != GameControl.PuzzleResult.Fail && GameControl.puzzleResults[j, i] != GameControl.PuzzleResult.Grid) {
+                    else if (GameControl.puzzleResults[j, i] != GameControl.PuzzleResult.Fail && GameControl.puzzleResults[j, i] != GameControl.PuzzleResult.Incomplete) {
                         Text.drawText(timeStrings[j, i], 0, x - timeStringWidths[j, i], y, (timeWinner[j, i] ? Color.LimeGreen : Color.Tomato) * trans, Color.Black, trans);
                     }
                     else {
@@ -345,7 +345,7 @@ namespace MinigameMarathon {
                 // ones who score.
                 int least = 3;
                 for (i = 0; i < GameControl.numberOfPlayers; i++) {
-                    if (GameControl.puzzleResults[j, i] != GameControl.PuzzleResult.Grid) {
+                    if (GameControl.puzzleResults[j, i] != GameControl.PuzzleResult.Incomplete) {
 
                         if ((int)GameControl.puzzleResults[j, i] < least) {
                             least = (int)GameControl.puzzleResults[j, i];
@@ -378,7 +378,7 @@ namespace MinigameMarathon {
                 for (i = 0; i < GameControl.numberOfPlayers; i++) {
                     // Fail and Grid count as int.MaxValue here, so they can't become the fastest
                     // time.
-                    int frames = GameControl.puzzleResults[j, i] == GameControl.PuzzleResult.Fail || GameControl.puzzleResults[j, i] == GameControl.PuzzleResult.Grid ? int.MaxValue : GameControl.miniGames[j, i].getTimeFrames();
+                    int frames = GameControl.puzzleResults[j, i] == GameControl.PuzzleResult.Fail || GameControl.puzzleResults[j, i] == GameControl.PuzzleResult.Incomplete ? int.MaxValue : GameControl.miniGames[j, i].getTimeFrames();
                     if (frames < mostFrames) {
                         mostFrames = GameControl.miniGames[j, i].getTimeFrames();
                     }

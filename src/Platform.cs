@@ -48,7 +48,7 @@ namespace MinigameMarathon
     /// <summary>
     /// Indexed [world column, row]; only rows 7 to 12 are ever filled by regenerate.
     /// </summary>
-    private bool[,] platforms = new bool[platformArrayWidth, Row];
+    private bool[,] platforms = new bool[platformArrayWidth, height];
     
     private Vector2 characterPosition;
     private Vector2 characterDirection;
@@ -73,12 +73,12 @@ namespace MinigameMarathon
         // The border spans platformArrayWidth / 6 columns, 180 / 6 = 30, which matches the 30
         // subtracted from left's upper clamp.
         map[x, 0] = (int)ImageType.BlockTop;
-        map[x, Row - 1] = (int)ImageType.BlockBottomRight;
+        map[x, height - 1] = (int)ImageType.BlockBottomRight;
       }
-      for (int y = 0; y < Row; y++)
+      for (int y = 0; y < height; y++)
       {
         map[0, y] = (int)ImageType.BlockTop;
-        map[platformArrayWidth / 6 - 1, y] = (y < Row - 1 ? (int)ImageType.BlockRight : (int)ImageType.BlockTop);
+        map[platformArrayWidth / 6 - 1, y] = (y < height - 1 ? (int)ImageType.BlockRight : (int)ImageType.BlockTop);
       }
     }
 
@@ -138,12 +138,12 @@ namespace MinigameMarathon
           characterPosition += characterDirection;
 
           // check for fails
-          if (characterPosition.Y >= Row - 0.5f)
+          if (characterPosition.Y >= height - 0.5f)
           {
             // The ball is pinned at the floor so the explosion draws on screen; returning early
             // skips the landing and scroll steps.
             fail();
-            characterPosition.Y = Row - 0.5f;
+            characterPosition.Y = height - 0.5f;
             characterExplosion = 1;
             base.Update(gameTime);
             return;
@@ -221,8 +221,8 @@ namespace MinigameMarathon
         
         // platforms
         for (int x = 0; x < platformArrayWidth; x++)
-          if (x > left && x < left + Column - 1) // culling
-            for (int y = 0; y < Row; y++)
+          if (x > left && x < left + width - 1) // culling
+            for (int y = 0; y < height; y++)
               if (platforms[x, y])
                 drawObject(ImageType.Block, x + 0.5f - left, y + 0.5f, Color.White, 1, 0);
 

@@ -102,7 +102,7 @@ namespace MinigameMarathon
 
         public override void Draw(GameTime gameTime)
         {
-            if (Game1.drawPass == Game1.DrawPasses.DrawToScreenshot)
+            if (Game1.drawPass == Game1.DrawPasses._2DScreenEffectPre2DPass)
                 game.GraphicsDevice.SetRenderTarget(screenshotRenderTarget);
             else if (Game1.drawPass == Game1.DrawPasses._2DScreenEffectPost2DPass)
             {
@@ -160,7 +160,7 @@ namespace MinigameMarathon
             spriteBatchEffect.CurrentTechnique = spriteBatchEffect.Techniques["Normal"];
         }
 
-        public static void startScreenEffect(ScreenEffectType effectType, int frames, bool fadeIn, bool fadeScreen)
+        public static void startScreenEffect(ScreenEffectType effectType, int frames, bool fadeIn = true, bool fadeScreen = true)
         {
             screenEffectType = effectType;
             // The sign stores fadeIn; Update moves it toward 0, where the effect resets to Normal.

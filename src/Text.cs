@@ -71,6 +71,14 @@ namespace MinigameMarathon
 		{
 			drawText(text, size, X, Y, colour, shadowColour, 1, 1, SpriteEffects.None, 1);
 		}
+		public static void drawText(string text, byte size, int X, int Y, Color colour, Color shadowColour, float scale)
+		{
+			drawText(text, size, X, Y, colour, shadowColour, scale, 1, SpriteEffects.None, 1);
+		}
+		public static void drawText(string text, byte size, int X, int Y, Color colour, Color shadowColour, float scale, float buttonIconScale)
+		{
+			drawText(text, size, X, Y, colour, shadowColour, scale, buttonIconScale, SpriteEffects.None, 1);
+		}
 		public static void drawText(string text, byte size, int X, int Y, Color colour, Color shadowColour, float scale, float buttonIconScale, SpriteEffects spriteEffects)
 		{
 			drawText(text, size, X, Y, colour, shadowColour, scale, buttonIconScale, spriteEffects, 1);
@@ -205,6 +213,10 @@ namespace MinigameMarathon
 		public static void drawText(System.Text.StringBuilder stringBuilder, byte size, int X, int Y, Color colour, Color shadowColour)
 		{
 			drawText(stringBuilder, size, X, Y, colour, shadowColour, 1, SpriteEffects.None);
+		}
+		public static void drawText(System.Text.StringBuilder stringBuilder, byte size, int X, int Y, Color colour, Color shadowColour, float scale)
+		{
+			drawText(stringBuilder, size, X, Y, colour, shadowColour, scale, SpriteEffects.None);
 		}
 		public static void drawText(System.Text.StringBuilder stringBuilder, byte size, int X, int Y, Color colour, Color shadowColour, float scale, SpriteEffects spriteEffects)
 		{

@@ -400,10 +400,10 @@ namespace MinigameMarathon
 
             //load the main storage
             Game1.loadProgress = 0.6868f;
-            storage = new Storage(game);
+            storage = new Storage(game, null);
             // loadMainStorage and saveMainStorage move the MainStorage struct in and out as an
             // object. The returned index is the handle that save() takes.
-            storageFileIndex = storage.addFilename("main.dat", uniqueCode, typeof(MainStorage), loadMainStorage, saveMainStorage, 1);
+            storageFileIndex = storage.addFilename("main.dat", uniqueCode, typeof(MainStorage), loadMainStorage, saveMainStorage, 1, true);
             game.Components.Add(storage);
 
             //get an intro order
@@ -1191,7 +1191,7 @@ namespace MinigameMarathon
                         minigameScrollFrames[introMinigamesOrder[i]]++;
                         // Scales to half size and moves down the screen. Even slots go left and
                         // odd slots go right.
-                        setScaleRectangle(0.5f, introMinigamesOrder[i], (i % 2 == 0 ? -290 : 290) + (int)UsefulStuff.wave(140, 30, 0), (int)UsefulStuff.transition(timeMinigameStaysOnScreen,
+                        setScaleRectangle(0.5f, introMinigamesOrder[i], (i % 2 == 0 ? -290 : 290) + (int)UsefulStuff.wave(140, 30f, 0), (int)UsefulStuff.transition(timeMinigameStaysOnScreen,
                             0, minigameScrollFrames[introMinigamesOrder[i]], false, false, 1200) - 600);
                     }
                 }

@@ -26,8 +26,8 @@ namespace MinigameMarathon
 
         // variables owned by this minigame
         private int frame;
-        private Color[] puzzlePreColours = new Color[GameControl.numberOfPuzzles], puzzlePostColours = new Color[GameControl.numberOfPuzzles];
-        private bool[] revealPassOrFail = new bool[GameControl.numberOfPuzzles];
+        private Color[] puzzlePreColours = new Color[GameControl.totalMinigames], puzzlePostColours = new Color[GameControl.totalMinigames];
+        private bool[] revealPassOrFail = new bool[GameControl.totalMinigames];
         private static Texture2D tickBoxImage, tickImage, crossImage;
         private static Vector2 tickBoxImageCentre, tickImageCentre, crossImageCentre;
         private List<int> leftColumn = new List<int>(), rightColumn = new List<int>();
@@ -57,8 +57,8 @@ namespace MinigameMarathon
                 // and only entries with numberOfPlayers - 1 <= screenSize are filled.
                 for (int numberOfPlayers = screenSize + 1; numberOfPlayers > 0; numberOfPlayers--)
                 {
-                    minigameNameWidth[screenSize, numberOfPlayers - 1] = new float[GameControl.numberOfPuzzles];
-                    for (int puzzleIndex = 0; puzzleIndex < GameControl.numberOfPuzzles; puzzleIndex++)
+                    minigameNameWidth[screenSize, numberOfPlayers - 1] = new float[GameControl.totalMinigames];
+                    for (int puzzleIndex = 0; puzzleIndex < GameControl.totalMinigames; puzzleIndex++)
                         minigameNameWidth[screenSize, numberOfPlayers - 1][puzzleIndex] = Text.fonts[0].MeasureString(GameControl.minigameNames[puzzleIndex]).X / GameControl.attemptResultsScreen[screenSize][numberOfPlayers - 1].Width / 2 * MinigameMarathon._AttemptResults.fontSize[screenSize];
                 }
             }
@@ -135,7 +135,7 @@ namespace MinigameMarathon
             float screenTrans = MinigameMarathon.UsefulStuff.transition(390, 360, frame, true, true, 1f);
             float sizeTrans;
             // loop for each puzzle
-            for (int i = 0; i < GameControl.numberOfPuzzles; i++)
+            for (int i = 0; i < GameControl.totalMinigames; i++)
             {
                 // work out trans
                 float trans = UsefulStuff.transition(i * 3 + 150, i * 3 + 180, frame, true, true, 1f);
@@ -194,7 +194,7 @@ namespace MinigameMarathon
                     if (attempt < GameControl.attemptNumber[playerIndex] - 1)
                     {
                         // draw crosses
-                        if (GameControl.puzzleResults[i, playerIndex] == GameControl.PuzzleResult.NotYetAttempted || GameControl.puzzleResults[i, playerIndex] == GameControl.PuzzleResult.Fail || (attempt < 1 && GameControl.puzzleResults[i, playerIndex] == GameControl.PuzzleResult.PassAttempt2) || (attempt < 2 && GameControl.puzzleResults[i, playerIndex] == GameControl.PuzzleResult.PassAttempt3))
+                        if (GameControl.puzzleResults[i, playerIndex] == GameControl.PuzzleResult.Incomplete || GameControl.puzzleResults[i, playerIndex] == GameControl.PuzzleResult.Fail || (attempt < 1 && GameControl.puzzleResults[i, playerIndex] == GameControl.PuzzleResult.PassAttempt2) || (attempt < 2 && GameControl.puzzleResults[i, playerIndex] == GameControl.PuzzleResult.PassAttempt3))
                             Game1.spriteBatch.Draw(crossImage, new Vector2(posX + attempt * iconXGap[GameControl.numberOfPlayers - 1], posY), null, iconColour, 0, crossImageCentre, totalSize, SpriteEffects.None, 0);
 
                         // draw ticks
@@ -210,7 +210,7 @@ namespace MinigameMarathon
                 if (revealPassOrFail[i])
                 {
                     Color revealColour = iconColour * UsefulStuff.transition(i * 3 + 150, i * 3 + 180, frame, true, false, 1f);
-                    if ((GameControl.puzzleResults[i, playerIndex] == GameControl.PuzzleResult.NotYetAttempted || GameControl.puzzleResults[i, playerIndex] == GameControl.PuzzleResult.Fail))
+                    if ((GameControl.puzzleResults[i, playerIndex] == GameControl.PuzzleResult.Incomplete || GameControl.puzzleResults[i, playerIndex] == GameControl.PuzzleResult.Fail))
                         Game1.spriteBatch.Draw(crossImage, new Vector2(posX + ((float)GameControl.attemptNumber[playerIndex] - 1) * iconXGap[GameControl.numberOfPlayers - 1], posY), null, revealColour, 0, crossImageCentre, sizeTrans, SpriteEffects.None, 0);
                     else
                         Game1.spriteBatch.Draw(tickImage, new Vector2(posX + ((float)GameControl.attemptNumber[playerIndex] - 1) * iconXGap[GameControl.numberOfPlayers - 1] + 3, posY - 3), null, revealColour, 0, tickImageCentre, sizeTrans, SpriteEffects.None, 0);
@@ -245,7 +245,7 @@ namespace MinigameMarathon
             if (GameControl.startingGame) return;
 
             // work out pre-colours
-            for (int puzzleIndex = 0; puzzleIndex < GameControl.numberOfPuzzles; puzzleIndex++)
+            for (int puzzleIndex = 0; puzzleIndex < GameControl.totalMinigames; puzzleIndex++)
             {
                 // A puzzle is revealed (scaled up and faded in) unless it was already passed on an
                 // earlier attempt. PassAttempt1 counts as old news from attemptNumber 1 on, and
@@ -265,7 +265,7 @@ namespace MinigameMarathon
             allPassed = true;
 
             // work out which games need moving to where
-            for (int q = 0; q < GameControl.numberOfPuzzles; q++)
+            for (int q = 0; q < GameControl.totalMinigames; q++)
                 if (GameControl.puzzleResults[q, playerIndex] == GameControl.PuzzleResult.Fail)
                 {
                     if (q < 13) leftColumn.Add(q); else rightColumn.Add(q);
