@@ -192,7 +192,7 @@ namespace MinigameMarathon
 
             if (gameType == GameType.Easy || gameType == GameType.Tricky)
             {
-                // For Balanced and Tricky, cells more than 8 from the centre (15,8) outside the
+                // For Easy and Tricky, cells more than 8 from the centre (15,8) outside the
                 // two corner bands become temporary walls. This carves a round open middle.
                 Vector2 location = new Vector2(15, 8);
 
@@ -276,7 +276,7 @@ namespace MinigameMarathon
                         map[x, y] = 2;
 
             // Puts mines back on each open cell, keeping one only if the route stays open.
-            // Balanced and Tricky try every cell, other modes try about half, so those leave more
+            // Easy and Tricky try every cell, other modes try about half, so those leave more
             // open ground. Each try runs a full flood fill.
             for (int x = 1; x < 29; x++)
                 for (int y = 1; y < 15; y++)
@@ -292,7 +292,7 @@ namespace MinigameMarathon
 
             if (gameType == GameType.Easy)
             {
-                // Balanced only: around about 3 in 4 open cells, all nearby mines are marked and
+                // Easy only: around about 3 in 4 open cells, all nearby mines are marked and
                 // then cleared, which thins the field a lot.
                 for (int x = 1; x < 29; x++)
                     for (int y = 1; y < 15; y++)

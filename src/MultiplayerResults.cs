@@ -340,8 +340,8 @@ namespace MinigameMarathon {
             game.GraphicsDevice.SetRenderTarget(null);
 
             for (j = 0; j < 26; j++) {
-                // This is the best (lowest) result value among the non-Grid players. It starts at
-                // 3, so if no non-Grid result is below 3, players whose result casts to 3 are the
+                // This is the best (lowest) result value among the non-Incomplete players. It starts at
+                // 3, so if no non-Incomplete result is below 3, players whose result casts to 3 are the
                 // ones who score.
                 int least = 3;
                 for (i = 0; i < GameControl.numberOfPlayers; i++) {
@@ -352,7 +352,7 @@ namespace MinigameMarathon {
                         }
 
                         // Each player's overall attempt number is the highest result value they
-                        // got on any non-Grid game. It starts at 1.
+                        // got on any non-Incomplete game. It starts at 1.
                         if ((int)GameControl.puzzleResults[j, i] > overallAttemptNumbers[i]) {
                             overallAttemptNumbers[i] = (int)GameControl.puzzleResults[j, i];
                         }
@@ -376,7 +376,7 @@ namespace MinigameMarathon {
 
                 int mostFrames = int.MaxValue - 1;
                 for (i = 0; i < GameControl.numberOfPlayers; i++) {
-                    // Fail and Grid count as int.MaxValue here, so they can't become the fastest
+                    // Fail and Incomplete count as int.MaxValue here, so they can't become the fastest
                     // time.
                     int frames = GameControl.puzzleResults[j, i] == GameControl.PuzzleResult.Fail || GameControl.puzzleResults[j, i] == GameControl.PuzzleResult.Incomplete ? int.MaxValue : GameControl.miniGames[j, i].getTimeFrames();
                     if (frames < mostFrames) {

@@ -39,7 +39,7 @@ namespace MinigameMarathon
             SpriteBatchEffects.game = game;
             screenEffect = game.Content.Load<Effect>("effects\\fixed\\screeneffect");
             spriteBatchEffect = game.Content.Load<Effect>("effects\\fixed\\spritebatch");
-            // Scenes are drawn into this 1280x720 target during the DrawToScreenshot pass, then
+            // Scenes are drawn into this 1280x720 target during the _2DScreenEffectPre2DPass pass, then
             // drawn back to the screen through screenEffect.
             screenshotRenderTarget = new RenderTarget2D(game.GraphicsDevice, 1280, 720, false, SurfaceFormat.Color, DepthFormat.Depth16);
 
