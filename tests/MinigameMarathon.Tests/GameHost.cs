@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using MinigameMarathon;
 using VirtualGamePad;
 using Xunit;
@@ -38,6 +40,54 @@ namespace MinigameMarathon.Tests
             for (int i = 0; i < 1200 && Game1.gameState != Game1.GameState.TitleScreen; i++)
                 Thread.Sleep(50);
             Run(() => VirtualController.Attach());
+            // Player 1 skips the intro and joins with Start, which opens the main menu.
+            Until(() => Storage.allStorageIdle());
+            Hold("start");
+            Hold("start");
+            Until(() => MenuEngine.getCurrentMenu() == "Main Menu" && onMenus());
+        }
+
+        /// <summary>True once the press-start zoom has finished and the menus take input.</summary>
+        public static bool onMenus()
+        {
+            return (int)typeof(TitleScreen).GetField("pressStartZoom", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) >= 30 && !MenuEngine.menuCurrentlyTransitioning();
+        }
+
+        /// <summary>Dismisses any message and backs out of menus to the main menu.</summary>
+        public void ToMainMenu()
+        {
+            for (int i = 0; i < 10; i++)
+            {
+                Until(() => onMenus() && Storage.allStorageIdle());
+                if (Run(() => Message.isActive()))
+                    Hold("a");
+                else if (Run(() => MenuEngine.getCurrentMenu()) != "Main Menu")
+                    Hold("b");
+                else
+                    return;
+                Frames(60);
+            }
+            throw new InvalidOperationException("The main menu could not be reached.");
+        }
+
+        /// <summary>Moves down the current menu to the item and presses A on it.</summary>
+        public void Choose(string item)
+        {
+            MoveTo(item);
+            Hold("a");
+            Frames(10);
+            Until(() => !MenuEngine.menuCurrentlyTransitioning());
+        }
+
+        public void MoveTo(string item)
+        {
+            for (int i = 0; i < 10 && Run(() => MenuEngine.getCurrentMenuItem()) != item; i++)
+            {
+                Hold("dpdown");
+                Until(() => !MenuEngine.menuCurrentlyTransitioning());
+            }
+            string where = Run(() => MenuEngine.getCurrentMenuItem() + " in " + MenuEngine.getCurrentMenu() + (Message.isActive() ? " under a message" : ""));
+            Assert.True(where == item + " in " + Run(() => MenuEngine.getCurrentMenu()), "Looking for " + item + ", at " + where);
         }
 
         /// <summary>Runs f on the game thread before the next frame's update.</summary>
@@ -67,12 +117,41 @@ namespace MinigameMarathon.Tests
             Until(() => false, count);
         }
 
+        /// <summary>
+        /// Presses a button on the stand-in controller and lets go. Both wait until the game's
+        /// GamePad reads the change, since SDL reports it only when a frame polls its events.
+        /// </summary>
         public void Hold(string button, int frames = 3)
         {
             Run(() => VirtualController.SetButton(button, true));
+            Until(() => isDown(button));
             Frames(frames);
             Run(() => VirtualController.SetButton(button, false));
+            Until(() => !isDown(button));
             Frames(3);
+        }
+
+        private static bool isDown(string button)
+        {
+            GamePadState state = GamePad.GetState(PlayerIndex.One);
+            switch (button)
+            {
+                case "a": return state.IsButtonDown(Buttons.A);
+                case "b": return state.IsButtonDown(Buttons.B);
+                case "start": return state.IsButtonDown(Buttons.Start);
+                case "dpup": return state.IsButtonDown(Buttons.DPadUp);
+                case "dpdown": return state.IsButtonDown(Buttons.DPadDown);
+                case "leftshoulder": return state.IsButtonDown(Buttons.LeftShoulder);
+                default: return state.IsButtonDown(Buttons.RightShoulder);
+            }
+        }
+
+        /// <summary>Moves a stick on the stand-in controller and waits until the game reads it.</summary>
+        public void Stick(float x, float y)
+        {
+            Run(() => VirtualController.SetAxis("leftx", x));
+            Run(() => VirtualController.SetAxis("lefty", y));
+            Until(() => Math.Abs(GamePad.GetState(PlayerIndex.One).ThumbSticks.Left.X - x) < 0.01f && Math.Abs(GamePad.GetState(PlayerIndex.One).ThumbSticks.Left.Y - y) < 0.01f);
         }
 
         public void Dispose()
