@@ -1,4 +1,8 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
+using Microsoft.Xna.Framework.GamerServices;
 using MinigameMarathon;
 using Xunit;
 
@@ -58,6 +62,66 @@ namespace MinigameMarathon.Tests
             host.Frames(10);
             host.Hold("a");
             Assert.True(host.Until(() => Game1.gameState == Game1.GameState.TitleScreen && MenuEngine.getCurrentMenu() == "Main Menu" && GameHost.onMenus(), 900));
+        }
+    
+        /// <summary>The minigame instance the player is on: 0-25 puzzles, 26 attempt results, 27 pre-attempt, 28 final results.</summary>
+        private static int current()
+        {
+            int index = ((int[])typeof(GameControl).GetField("currentGameIndex", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[0];
+            List<int> order = ((List<int>[])typeof(GameControl).GetField("puzzleOrder", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))[0];
+            return index >= 0 && index < order.Count ? order[index] : -1;
+        }
+
+        [Fact]
+        public void AWholeRunEndsWithTheAttemptAndFinalResultsAndSavesItsTotalsAndBestTime()
+        {
+            // All 26 puzzles need the full game: only a test may leave trial mode.
+            Guide.SimulateTrialMode = false;
+            try
+            {
+                int passedBefore = TitleScreen.mainStorage.totalPuzzlesPassed, gamesBefore = TitleScreen.mainStorage.totalGamesPassed;
+                host.Choose("Start Game");
+                host.Choose("One Player");
+                host.Choose("Start Game");
+                Assert.True(host.Until(() => Game1.gameState == Game1.GameState.InGame, 900));
+
+                // Each puzzle in turn, Spin and Squash among them, is passed as its own rule would.
+                List<int> seen = new List<int>();
+                for (int puzzle = 0; puzzle < 26; puzzle++)
+                {
+                    int minigame = puzzle;
+                    Assert.True(host.Until(() => current() == minigame && active(minigame), 900), "puzzle " + puzzle);
+                    host.Run(() => typeof(MiniGame).GetMethod("pass", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(GameControl.miniGames[minigame, 0], null));
+                    seen.Add(minigame);
+                }
+                // The attempt results wait at their last stage for A, and so do the final results.
+                Assert.True(host.Until(() => current() == 26 && active(26), 900));
+                host.Frames(300);
+                host.Hold("a");
+                Assert.True(host.Until(() => current() == 28 && active(28), 900));
+                int runTime = MiniGame.totalTime[0];
+                host.Frames(150);
+                host.Hold("a");
+                Assert.Equal(GameControl.PuzzleResult.PassAttempt1, GameControl.puzzleResults[21, 0]);
+                Assert.Equal(GameControl.PuzzleResult.PassAttempt1, GameControl.puzzleResults[23, 0]);
+                Assert.True(host.Until(() => Game1.gameState == Game1.GameState.TitleScreen && GameHost.onMenus(), 1800));
+                Assert.Equal("Main Menu", host.Run(() => MenuEngine.getCurrentMenu()));
+
+                Assert.Equal(passedBefore + 26, TitleScreen.mainStorage.totalPuzzlesPassed);
+                Assert.Equal(gamesBefore + 1, TitleScreen.mainStorage.totalGamesPassed);
+                Assert.True(host.Until(() => OnlineScores.onlineScoresStructure.localHighScoreScores[0].Contains(runTime), 600));
+
+                string folder = System.IO.Path.Combine(GameHost.SaveFolder, Game1.storageContainerName);
+                Assert.True(host.Until(() => Storage.allStorageIdle()));
+                byte[] main = File.ReadAllBytes(System.IO.Path.Combine(folder, "main.dat"));
+                Assert.Equal(passedBefore + 26, BitConverter.ToInt32(main, 29));
+                Assert.Equal(gamesBefore + 1, BitConverter.ToInt32(main, 37));
+                Assert.True(host.Until(() => File.Exists(System.IO.Path.Combine(folder, "onlinescores.dat")) && Storage.allStorageIdle(), 600));
+            }
+            finally
+            {
+                Guide.SimulateTrialMode = true;
+            }
         }
     }
 }
