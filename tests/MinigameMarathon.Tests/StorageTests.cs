@@ -125,11 +125,23 @@ namespace MinigameMarathon.Tests
             Assert.Equal(555, TitleScreen.mainStorage.totalPuzzlesFailed);
 
             // At start a damaged main.dat gives defaults and the load-error box; the stand-in box
-            // answers its focused button, Reselect Storage Device, which loads again.
-            File.WriteAllBytes(mainFile, good[..^3]);
-            host.Run(() => TitleScreen.storage.resetStorage());
-            Assert.True(host.Until(() => TitleScreen.storage.storageDeviceState == Storage.StorageDeviceState.ErrorMessageShown));
-            Assert.Equal(0, TitleScreen.mainStorage.totalPuzzlesFailed);
+            // prints itself and answers its focused button, Reselect Storage Device, which loads
+            // again.
+            TextWriter console = Console.Out;
+            StringWriter boxes = new StringWriter();
+            TextWriter shared = TextWriter.Synchronized(boxes);
+            Console.SetOut(shared);
+            try
+            {
+                File.WriteAllBytes(mainFile, good[..^3]);
+                host.Run(() => TitleScreen.storage.resetStorage());
+                Assert.True(host.Until(() => { lock (shared) return boxes.ToString().Contains("[Failed to Load Game Data]"); }));
+                Assert.Equal(0, TitleScreen.mainStorage.totalPuzzlesFailed);
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
             File.WriteAllBytes(mainFile, good);
             Assert.True(host.Until(() => Storage.allStorageIdle()));
             Assert.Equal(BitConverter.ToInt32(good, 33), TitleScreen.mainStorage.totalPuzzlesFailed);
