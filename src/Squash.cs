@@ -50,9 +50,17 @@ namespace MinigameMarathon
         /// <summary>
         /// Frames into the crusher's cycle.
         /// </summary>
-        private int cycleFrame(int crusher, int frameOffset)
+        private int cycleFrame(int crusher)
         {
-            return (frame + frameOffset + crusherPhase[crusher]) % cycleFrames[(int)gameType];
+            return (frame + crusherPhase[crusher]) % cycleFrames[(int)gameType];
+        }
+
+        /// <summary>
+        /// The frame of the cycle at which a crusher starts to fall, after its wait at the top.
+        /// </summary>
+        private int fallStart()
+        {
+            return cycleFrames[(int)gameType] - fallFrames[(int)gameType] - restFrames[(int)gameType] - riseFrames[(int)gameType];
         }
 
         /// <summary>
@@ -60,8 +68,8 @@ namespace MinigameMarathon
         /// </summary>
         private float crusherDrop(int crusher)
         {
-            int t = cycleFrame(crusher, 0), fallStart = cycleFrames[(int)gameType] - fallFrames[(int)gameType] - restFrames[(int)gameType] - riseFrames[(int)gameType];
-            return UsefulStuff.transition(fallStart, fallStart + fallFrames[(int)gameType], t) - UsefulStuff.transition(cycleFrames[(int)gameType] - riseFrames[(int)gameType], cycleFrames[(int)gameType], t);
+            int t = cycleFrame(crusher);
+            return UsefulStuff.transition(fallStart(), fallStart() + fallFrames[(int)gameType], t) - UsefulStuff.transition(cycleFrames[(int)gameType] - riseFrames[(int)gameType], cycleFrames[(int)gameType], t);
         }
 
         /// <summary>
@@ -133,8 +141,7 @@ namespace MinigameMarathon
                     continue;
                 if (underCrusher(characterX, i) || crusherX[i] - characterX > 1.5f)
                     return 1;
-                int fallStart = cycleFrames[(int)gameType] - fallFrames[(int)gameType] - restFrames[(int)gameType] - riseFrames[(int)gameType];
-                return crusherDrop(i) == 0 && cycleFrame(i, 0) < fallStart - 24 ? 1 : 0;
+                return crusherDrop(i) == 0 && cycleFrame(i) < fallStart() - 24 ? 1 : 0;
             }
             return 1;
         }
