@@ -118,7 +118,6 @@ namespace Microsoft.Xna.Framework.GamerServices
     public abstract class Gamer
     {
         public string Gamertag { get; protected set; }
-        public object Tag { get; set; }
 
         public IAsyncResult BeginGetProfile(AsyncCallback callback, object state)
         {

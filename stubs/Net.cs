@@ -41,7 +41,6 @@ namespace Microsoft.Xna.Framework.Net
     public class PacketWriter : BinaryWriter
     {
         public PacketWriter() : base(new MemoryStream()) { }
-        public int Length => (int)BaseStream.Length;
 
         /// <summary>The written bytes; sending empties the writer.</summary>
         internal byte[] take()
@@ -56,7 +55,6 @@ namespace Microsoft.Xna.Framework.Net
     public class PacketReader : BinaryReader
     {
         public PacketReader() : base(new MemoryStream()) { }
-        public int Length => (int)BaseStream.Length;
 
         internal void fill(byte[] data)
         {
@@ -86,13 +84,11 @@ namespace Microsoft.Xna.Framework.Net
         private readonly NetworkSession session;
         private readonly Queue<KeyValuePair<NetworkGamer, byte[]>> inbox = new Queue<KeyValuePair<NetworkGamer, byte[]>>();
 
-        public SignedInGamer SignedInGamer { get; }
         public bool IsDataAvailable => inbox.Count > 0;
 
         internal LocalNetworkGamer(NetworkSession session, byte id, SignedInGamer signedInGamer) : base(id, signedInGamer.Gamertag)
         {
             this.session = session;
-            SignedInGamer = signedInGamer;
         }
 
         public void SendData(PacketWriter data, SendDataOptions options)
