@@ -74,11 +74,35 @@ namespace Microsoft.Xna.Framework.GamerServices
             return BeginShowMessageBox(PlayerIndex.One, title, text, buttons, focusButton, icon, callback, state);
         }
 
-        /// <summary>No system box exists: the text goes to the console and the focused button is the answer.</summary>
+        private static readonly object messageBoxConsole = new object();
+
+        /// <summary>
+        /// No system box exists: the box is shown on the console, its buttons numbered from 1, and
+        /// the player answers on standard input with one line holding a button's number. Boxes
+        /// wait their turn on a worker thread while the game goes on drawing. Where standard input
+        /// has ended, so that no answer can come, the focused button is the answer.
+        /// </summary>
         public static IAsyncResult BeginShowMessageBox(PlayerIndex player, string title, string text, IEnumerable<string> buttons, int focusButton, MessageBoxIcon icon, AsyncCallback callback, object state)
         {
-            Console.WriteLine("[" + title + "] " + text + " (" + string.Join(" / ", buttons) + ")");
-            return StubAsyncResult.Start(callback, state, () => (int?)focusButton);
+            List<string> choices = new List<string>(buttons);
+            return StubAsyncResult.Start(callback, state, () =>
+            {
+                lock (messageBoxConsole)
+                {
+                    Console.WriteLine("[" + title + "] " + text);
+                    for (int i = 0; i < choices.Count; i++)
+                        Console.WriteLine("  " + (i + 1) + ". " + choices[i]);
+                    while (true)
+                    {
+                        Console.WriteLine("Answer with a button's number (1 to " + choices.Count + "):");
+                        string line = Console.In.ReadLine();
+                        if (line == null)
+                            return (int?)focusButton;
+                        if (int.TryParse(line.Trim(), out int number) && number >= 1 && number <= choices.Count)
+                            return (int?)(number - 1);
+                    }
+                }
+            });
         }
 
         public static int? EndShowMessageBox(IAsyncResult result) => StubAsyncResult.End<int?>(result);

@@ -124,25 +124,91 @@ namespace MinigameMarathon.Tests
             Assert.False(loads(longer));
             Assert.Equal(555, TitleScreen.mainStorage.totalPuzzlesFailed);
 
-            // At start a damaged main.dat gives defaults and the load-error box; the stand-in box
-            // prints itself and answers its focused button, Reselect Storage Device, which loads
-            // again.
+            // At start a damaged main.dat gives defaults and the load-error box; where no answer
+            // can come, the stand-in box answers its focused button, Reselect Storage Device,
+            // which loads again.
+            File.WriteAllBytes(mainFile, good[..^3]);
+            answering("", printed =>
+            {
+                host.Run(() => TitleScreen.storage.resetStorage());
+                Assert.True(host.Until(() => printed().Contains("[Failed to Load Game Data]")));
+                Assert.Equal(0, TitleScreen.mainStorage.totalPuzzlesFailed);
+                File.WriteAllBytes(mainFile, good);
+                Assert.True(host.Until(() => Storage.allStorageIdle()));
+            });
+            Assert.Equal(BitConverter.ToInt32(good, 33), TitleScreen.mainStorage.totalPuzzlesFailed);
+        }
+
+        /// <summary>
+        /// Runs the steps while the player's answers wait on standard input; the steps are handed
+        /// what the game has printed so far.
+        /// </summary>
+        private static void answering(string answers, Action<Func<string>> steps)
+        {
             TextWriter console = Console.Out;
-            StringWriter boxes = new StringWriter();
-            TextWriter shared = TextWriter.Synchronized(boxes);
+            TextReader keyboard = Console.In;
+            StringWriter printed = new StringWriter();
+            TextWriter shared = TextWriter.Synchronized(printed);
             Console.SetOut(shared);
+            Console.SetIn(new StringReader(answers));
             try
             {
-                File.WriteAllBytes(mainFile, good[..^3]);
-                host.Run(() => TitleScreen.storage.resetStorage());
-                Assert.True(host.Until(() => { lock (shared) return boxes.ToString().Contains("[Failed to Load Game Data]"); }));
-                Assert.Equal(0, TitleScreen.mainStorage.totalPuzzlesFailed);
+                steps(() => { lock (shared) return printed.ToString(); });
             }
             finally
             {
                 Console.SetOut(console);
+                Console.SetIn(keyboard);
             }
-            File.WriteAllBytes(mainFile, good);
+        }
+
+        private static int count(string text, string part)
+        {
+            return text.Split(part).Length - 1;
+        }
+
+        [Fact]
+        public void TheLoadErrorBoxTakesThePlayersAnswer()
+        {
+            host.Run(() => TitleScreen.storage.save(TitleScreen.storageFileIndex));
+            Assert.True(host.Until(() => File.Exists(mainFile) && Storage.allStorageIdle()));
+            byte[] good = File.ReadAllBytes(mainFile), damaged = good[..60];
+
+            // A line that names no button asks again; Reselect Storage Device loads the damaged
+            // file again, so the box comes a second time, and Delete Corrupted Files deletes it.
+            File.WriteAllBytes(mainFile, damaged);
+            answering("x\n1\n3\n", printed =>
+            {
+                host.Run(() => TitleScreen.storage.resetStorage());
+                Assert.True(host.Until(() => !File.Exists(mainFile) && Storage.allStorageIdle()));
+                Assert.Equal(2, count(printed(), "[Failed to Load Game Data]"));
+                Assert.Equal(3, count(printed(), "Answer with a button's number (1 to 3)"));
+                Assert.Contains("  3. Delete Corrupted Files", printed());
+            });
+
+            // Disable Saving: the game goes on, and a save writes nothing.
+            File.WriteAllBytes(mainFile, damaged);
+            try
+            {
+                answering("2\n", printed =>
+                {
+                    host.Run(() => TitleScreen.storage.resetStorage());
+                    Assert.True(host.Until(() => Storage.disableSaving && Storage.allStorageIdle()));
+                });
+                host.Run(() =>
+                {
+                    TitleScreen.mainStorage.totalPuzzlesFailed = 555;
+                    TitleScreen.storage.save(TitleScreen.storageFileIndex);
+                });
+                host.Frames(60);
+                Assert.Equal(damaged, File.ReadAllBytes(mainFile));
+            }
+            finally
+            {
+                Storage.disableSaving = false;
+                File.WriteAllBytes(mainFile, good);
+            }
+            host.Run(() => TitleScreen.storage.resetStorage());
             Assert.True(host.Until(() => Storage.allStorageIdle()));
             Assert.Equal(BitConverter.ToInt32(good, 33), TitleScreen.mainStorage.totalPuzzlesFailed);
         }
