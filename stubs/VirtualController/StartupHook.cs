@@ -1,7 +1,8 @@
 // Loads the stand-in controller (VirtualController.cs) into an unchanged game through .NET's
 // DOTNET_STARTUP_HOOKS, and plays the script named by CONTROLLER_SCRIPT: one event a line,
 // "SECONDS NAME VALUE", the seconds counted from when the controller is attached, NAME a button
-// (VALUE 1 presses it, 0 lets go) or an axis (sticks -1 to 1 with up positive, triggers 0 to 1).
+// (VALUE 1 presses it, 0 lets go), an axis (sticks -1 to 1 with up positive, triggers 0 to 1), or
+// "connected" (0 unplugs the controller, 1 plugs it in again).
 // Lines starting with # are comments.
 using System;
 using System.Collections.Generic;

@@ -42,6 +42,11 @@ namespace VirtualGamePad
         [DllImport(sdl)] private static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
         [DllImport(sdl)] private static extern int SDL_JoystickSetVirtualAxis(IntPtr joystick, int axis, short value);
         [DllImport(sdl)] private static extern IntPtr SDL_GetError();
+        [DllImport(sdl)] private static extern int SDL_JoystickInstanceID(IntPtr joystick);
+        [DllImport(sdl)] private static extern void SDL_JoystickClose(IntPtr joystick);
+        [DllImport(sdl)] private static extern int SDL_NumJoysticks();
+        [DllImport(sdl)] private static extern int SDL_JoystickGetDeviceInstanceID(int deviceIndex);
+        [DllImport(sdl)] private static extern int SDL_JoystickDetachVirtual(int deviceIndex);
 
         static VirtualController()
         {
@@ -63,7 +68,10 @@ namespace VirtualGamePad
 
         public static bool IsAttached => joystick != IntPtr.Zero;
 
-        /// <summary>Attaches the controller once; MonoGame sees it on its next event poll.</summary>
+        /// <summary>
+        /// Attaches (plugs in) the controller, once until it is detached; MonoGame sees it on its
+        /// next event poll and gives it the first free player, player 1 when it is the only one.
+        /// </summary>
         public static void Attach()
         {
             if (IsAttached)
@@ -94,6 +102,21 @@ namespace VirtualGamePad
                 throw new InvalidOperationException("SDL could not open the virtual controller: " + Marshal.PtrToStringAnsi(SDL_GetError()));
         }
 
+        /// <summary>Unplugs the controller: MonoGame sees it disconnected on its next event poll.</summary>
+        public static void Detach()
+        {
+            if (!IsAttached)
+                return;
+            int instance = SDL_JoystickInstanceID(joystick);
+            SDL_JoystickClose(joystick);
+            joystick = IntPtr.Zero;
+            for (int device = 0; device < SDL_NumJoysticks(); device++)
+            {
+                if (SDL_JoystickGetDeviceInstanceID(device) == instance && SDL_JoystickDetachVirtual(device) < 0)
+                    throw new InvalidOperationException("SDL could not detach the virtual controller: " + Marshal.PtrToStringAnsi(SDL_GetError()));
+            }
+        }
+
         public static void SetButton(string button, bool down)
         {
             SDL_JoystickSetVirtualButton(joystick, Array.IndexOf(ButtonNames, button), (byte)(down ? 1 : 0));
@@ -112,10 +135,17 @@ namespace VirtualGamePad
             SDL_JoystickSetVirtualAxis(joystick, index, (short)Math.Round(Math.Clamp(value, -1, 1) * 32767));
         }
 
-        /// <summary>A button (1 down, 0 up) or an axis by name.</summary>
+        /// <summary>A button (1 down, 0 up), an axis, or "connected" (1 plugs in, 0 unplugs) by name.</summary>
         public static void Set(string name, float value)
         {
-            if (Array.IndexOf(ButtonNames, name) >= 0)
+            if (name == "connected")
+            {
+                if (value != 0)
+                    Attach();
+                else
+                    Detach();
+            }
+            else if (Array.IndexOf(ButtonNames, name) >= 0)
                 SetButton(name, value != 0);
             else if (Array.IndexOf(AxisNames, name) >= 0)
                 SetAxis(name, value);

@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using Microsoft.Xna.Framework.GamerServices;
 using MinigameMarathon;
+using VirtualGamePad;
 using Xunit;
 
 namespace MinigameMarathon.Tests
@@ -25,7 +26,7 @@ namespace MinigameMarathon.Tests
         }
 
         [Fact]
-        public void ASinglePlayerRunPlaysTheFirstMinigameAndCanBeQuitToTheTitleScreen()
+        public void ASinglePlayerRunPlaysTheFirstMinigamePausesForALostControllerAndCanBeQuitToTheTitleScreen()
         {
             int failedBefore = TitleScreen.mainStorage.totalPuzzlesFailed;
             host.Choose("Start Game");
@@ -48,6 +49,20 @@ namespace MinigameMarathon.Tests
             host.Frames(30);
             Assert.False(GameControl.miniGames[0, 0].isFailed());
             Assert.True(GameControl.miniGames[0, 0].getTimeFrames() > 0);
+
+            // A controller lost during play pauses the game with the notice, which goes once the
+            // controller is back; A on Continue resumes the minigame.
+            host.Run(() => VirtualController.Detach());
+            Assert.True(host.Until(() => GameControl.paused == 0 && ControllerDisconnect.showMessage));
+            int frames = GameControl.miniGames[0, 0].getTimeFrames();
+            host.Frames(30);
+            Assert.Equal(frames, GameControl.miniGames[0, 0].getTimeFrames());
+            host.Run(() => VirtualController.Attach());
+            Assert.True(host.Until(() => !ControllerDisconnect.showMessage));
+            Assert.True(host.Until(() => !MenuEngine.menuCurrentlyTransitioning()));
+            Assert.Equal("Continue", host.Run(() => MenuEngine.getCurrentMenuItem()));
+            host.Hold("a");
+            Assert.True(host.Until(() => GameControl.paused == -1 && GameControl.miniGames[0, 0].getTimeFrames() > frames));
             host.Hold("b");
             Assert.True(GameControl.miniGames[0, 0].isFailed());
             Assert.Equal(failedBefore + 1, TitleScreen.mainStorage.totalPuzzlesFailed);
