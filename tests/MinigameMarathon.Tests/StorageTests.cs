@@ -208,8 +208,7 @@ namespace MinigameMarathon.Tests
                 Storage.disableSaving = false;
                 File.WriteAllBytes(mainFile, good);
             }
-            host.Run(() => TitleScreen.storage.resetStorage());
-            Assert.True(host.Until(() => Storage.allStorageIdle()));
+            reload();
             Assert.Equal(BitConverter.ToInt32(good, 33), TitleScreen.mainStorage.totalPuzzlesFailed);
         }
     }
