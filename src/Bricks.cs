@@ -190,7 +190,7 @@ namespace MinigameMarathon
 								num5++;
 								num6 = this.random.Next(0, this.bricksX);
 								num7 = this.random.Next(0, this.bricksY);
-							} while (num5 < 1000 && (this.bricks[num6, num7] != 0 || Vector2.Distance(new Vector2((float)num6, (float)num7), this.ballPosition) < 8f));
+							} while (num5 < 1000 && (this.bricks[num6, num7] != 0 || Vector2.Distance(new Vector2((float)(num6 * 2) + 1f + 1f, (float)(num7 * 2) + 1f + 1f), this.ballPosition) < 8f));
 							if (num5 >= 1000) {
 								break;
 							}

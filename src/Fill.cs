@@ -132,7 +132,7 @@ namespace MinigameMarathon
                             characterExplosion = 1;
 
                             base.Update(gameTime);
-                            break;
+                            return;
                         }
                         else
                         {

@@ -202,8 +202,9 @@ namespace MinigameMarathon {
 
         #region Update
         public override void Update(GameTime gameTime) {
-            // While paused, the counters still run so that on-screen effects driven by them can
-            // finish. Here immediateFail wraps back to 0 when it reaches 30.
+            // Outside a pause, the counters run even while the minigame is inactive, fading out or
+            // behind a message, so that on-screen effects driven by them can finish. Here
+            // immediateFail wraps back to 0 when it reaches 30.
             if(GameControl.paused == -1 && !doNotCallBaseUpdate) {
                 if(fastForward > 0) {
                     fastForward--;

@@ -325,11 +325,12 @@ namespace MinigameMarathon
                     if (floodFillResults[x, y] == true)
                     {
                         // These are the same conditions Update needs for a push; a block with no
-                        // free cell behind it can never move.
-                        if ((x + 2 < 30 && map[x + 1, y] > 0 && map[x + 2, y] == 0) ||
-                            (x - 2 > 0 && map[x - 1, y] > 0 && map[x - 2, y] == 0) ||
-                            (y + 2 < 16 && map[x, y + 1] > 0 && map[x, y + 2] == 0) ||
-                            (y - 2 > 0 && map[x, y - 1] > 0 && map[x, y - 2] == 0))
+                        // free cell behind it can never move. The goal cell, emptied for the fill,
+                        // is solid to a push.
+                        if ((x + 2 < 30 && map[x + 1, y] > 0 && map[x + 2, y] == 0 && !(x + 2 == 27 && y == 13)) ||
+                            (x - 2 > 0 && map[x - 1, y] > 0 && map[x - 2, y] == 0 && !(x - 2 == 27 && y == 13)) ||
+                            (y + 2 < 16 && map[x, y + 1] > 0 && map[x, y + 2] == 0 && !(x == 27 && y + 2 == 13)) ||
+                            (y - 2 > 0 && map[x, y - 1] > 0 && map[x, y - 2] == 0 && !(x == 27 && y - 2 == 13)))
                             return true;
                     }
                 }

@@ -110,8 +110,9 @@ namespace MinigameMarathon
                         characterMovingY = 0;
                 }
                 // Lane i sits at Y = i + 3.5. The ±0.24 window finds the lane or lanes the block
-                // currently overlaps, which can be two mid-step.
-                int start = (int)(position.Y - 3.24f), end = (int)(position.Y - 2.76f);
+                // currently overlaps, which can be two mid-step. Flooring keeps the rows above lane
+                // 0 at negative lanes.
+                int start = (int)Math.Floor(position.Y - 3.24f), end = (int)Math.Floor(position.Y - 2.76f);
                 // Lanes outside 0..9 are rows with no cars.
                 for (int i = Math.Min(start, end); i <= Math.Max(start, end); i++)
                     if (i >= 0 && i < cars.Length && position.X + 0.75f > cars[i].X && position.X + 0.25f < cars[i].X + carLengths[i])

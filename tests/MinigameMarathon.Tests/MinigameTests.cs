@@ -181,6 +181,29 @@ namespace MinigameMarathon.Tests
         }
 
         [Fact]
+        public void RoadFailsOnlyOnACarInThePlayersOwnRow()
+        {
+            Road road = make<Road>(19);
+            host.Run(() =>
+            {
+                Vector2[] cars = (Vector2[])get(road, "cars");
+                float[] speeds = (float[])get(road, "carSpeeds");
+                for (int i = 0; i < cars.Length; i++)
+                {
+                    cars[i].X = i == 0 ? 12.5f : 20.5f;
+                    speeds[i] = 0;
+                }
+                // The row just above lane 0, over lane 0's car.
+                set(road, "position", new Vector2(14.5f, 2.5f));
+            });
+            update(road);
+            Assert.False(road.isFailed());
+            host.Run(() => set(road, "position", new Vector2(14.5f, 3.5f)));
+            update(road);
+            Assert.True(road.isFailed());
+        }
+
+        [Fact]
         public void MinesOnEasyTakesTheEasiestLayout()
         {
             int mines(MiniGame.GameType gameType)
