@@ -106,6 +106,19 @@ namespace MinigameMarathon {
             }
         }
 
+        /// <summary>
+        /// Adds a component under the lock that Draw holds while it walks the components, because
+        /// the loader thread adds components while loading frames are drawn. The component is
+        /// built before the lock is taken.
+        /// </summary>
+        public static void addComponent(Game game, IGameComponent component) {
+            lock (componentsLock) {
+                game.Components.Add(component);
+            }
+        }
+
+        private static readonly object componentsLock = new object();
+
         protected override void Draw(GameTime gameTime) {
             graphics.GraphicsDevice.Clear(ClearOptions.Target | ClearOptions.DepthBuffer, Color.Black, 1, 0);
 
@@ -120,7 +133,7 @@ namespace MinigameMarathon {
             // Begin themselves during _2DPass.
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend, SamplerState.LinearClamp, DepthStencilState.None, RasterizerState.CullCounterClockwise, SpriteBatchEffects.spriteBatchEffect);
             drawPass = DrawPasses._2DPass;
-            base.Draw(gameTime);    //call "Draw()" on all DrawableGameComponents that are in this game's Components list
+            lock (componentsLock) base.Draw(gameTime);    //call "Draw()" on all DrawableGameComponents that are in this game's Components list
             if (gameState == GameState.LoadingContent) {
                 drawLoadingContent();
             }
@@ -141,12 +154,12 @@ namespace MinigameMarathon {
             // On Xbox 360 this pins the thread to hardware thread 5, away from the one the main
             // loop runs on.
             Thread.CurrentThread.SetProcessorAffinity(new int[] { 5 });  //ensure that this worker thread does not slow down main thread
-            Components.Add(new Backgrounds(this));
-            Components.Add(new TitleScreen(this));
-            Components.Add(new GameControl(this));
-            Components.Add(new MultiplayerResults(this));
+            addComponent(this, new Backgrounds(this));
+            addComponent(this, new TitleScreen(this));
+            addComponent(this, new GameControl(this));
+            addComponent(this, new MultiplayerResults(this));
             loadProgress = 0.9359f;
-            Components.Add(new EndSequence(this));
+            addComponent(this, new EndSequence(this));
             loadProgress = 0.9369f;
             TitleScreen.returnToTitleScreen(TitleScreen.ShowTitleScreenFrom.Intro, true);
             loadProgress = 1;

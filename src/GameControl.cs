@@ -239,91 +239,91 @@ namespace MinigameMarathon
             {
                 // Create all the game instances and add them to the game's component list.
                 miniGames[0, j] = new Bounce(game, j, 0);
-                game.Components.Add((Bounce)miniGames[0, j]);
+                Game1.addComponent(game, (Bounce)miniGames[0, j]);
                 if (j == 0) { Game1.loadProgress = 0.8312f; }
                 miniGames[1, j] = new Box(game, j, 1);
-                game.Components.Add((Box)miniGames[1, j]);
+                Game1.addComponent(game, (Box)miniGames[1, j]);
                 if (j == 0) { Game1.loadProgress = 0.8320f; }
                 miniGames[2, j] = new Bricks(game, j, 2);
-                game.Components.Add((Bricks)miniGames[2, j]);
+                Game1.addComponent(game, (Bricks)miniGames[2, j]);
                 if (j == 0) { Game1.loadProgress = 0.8320f; }
                 miniGames[3, j] = new Chase(game, j, 3);
-                game.Components.Add((Chase)miniGames[3, j]);
+                Game1.addComponent(game, (Chase)miniGames[3, j]);
                 if (j == 0) { Game1.loadProgress = 0.8327f; }
                 miniGames[4, j] = new Circles(game, j, 4);
-                game.Components.Add((Circles)miniGames[4, j]);
+                Game1.addComponent(game, (Circles)miniGames[4, j]);
                 if (j == 0) { Game1.loadProgress = 0.8334f; }
                 miniGames[5, j] = new Collect(game, j, 5);
-                game.Components.Add((Collect)miniGames[5, j]);
+                Game1.addComponent(game, (Collect)miniGames[5, j]);
                 if (j == 0) { Game1.loadProgress = 0.8341f; }
                 miniGames[6, j] = new Cross(game, j, 6);
-                game.Components.Add((Cross)miniGames[6, j]);
+                Game1.addComponent(game, (Cross)miniGames[6, j]);
                 if (j == 0) { Game1.loadProgress = 0.8347f; }
                 miniGames[7, j] = new Dodge(game, j, 7);
-                game.Components.Add((Dodge)miniGames[7, j]);
+                Game1.addComponent(game, (Dodge)miniGames[7, j]);
                 if (j == 0) { Game1.loadProgress = 0.8356f; }
                 miniGames[8, j] = new Fall(game, j, 8);
-                game.Components.Add((Fall)miniGames[8, j]);
+                Game1.addComponent(game, (Fall)miniGames[8, j]);
                 if (j == 0) { Game1.loadProgress = 0.8379f; }
                 miniGames[9, j] = new Fill(game, j, 9);
-                game.Components.Add((Fill)miniGames[9, j]);
+                Game1.addComponent(game, (Fill)miniGames[9, j]);
                 if (j == 0) { Game1.loadProgress = 0.8388f; }
                 miniGames[10, j] = new Gaps(game, j, 10);
-                game.Components.Add((Gaps)miniGames[10, j]);
+                Game1.addComponent(game, (Gaps)miniGames[10, j]);
                 if (j == 0) { Game1.loadProgress = 0.8394f; }
                 miniGames[11, j] = new Jump(game, j, 11);
-                game.Components.Add((Jump)miniGames[11, j]);
+                Game1.addComponent(game, (Jump)miniGames[11, j]);
                 if (j == 0) { Game1.loadProgress = 0.8401f; }
                 miniGames[12, j] = new KeepUp(game, j, 12);
-                game.Components.Add((KeepUp)miniGames[12, j]);
+                Game1.addComponent(game, (KeepUp)miniGames[12, j]);
                 if (j == 0) { Game1.loadProgress = 0.8410f; }
                 miniGames[13, j] = new Maze(game, j, 13);
-                game.Components.Add((Maze)miniGames[13, j]);
+                Game1.addComponent(game, (Maze)miniGames[13, j]);
                 if (j == 0) { Game1.loadProgress = 0.8417f; }
                 miniGames[14, j] = new Mines(game, j, 14);
-                game.Components.Add((Mines)miniGames[14, j]);
+                Game1.addComponent(game, (Mines)miniGames[14, j]);
                 if (j == 0) { Game1.loadProgress = 0.8423f; }
                 miniGames[15, j] = new Path(game, j, 15);
-                game.Components.Add((Path)miniGames[15, j]);
+                Game1.addComponent(game, (Path)miniGames[15, j]);
                 if (j == 0) { Game1.loadProgress = 0.8429f; }
                 miniGames[16, j] = new Platform(game, j, 16);
-                game.Components.Add((Platform)miniGames[16, j]);
+                Game1.addComponent(game, (Platform)miniGames[16, j]);
                 if (j == 0) { Game1.loadProgress = 0.8436f; }
                 miniGames[17, j] = new Push(game, j, 17);
-                game.Components.Add((Push)miniGames[17, j]);
+                Game1.addComponent(game, (Push)miniGames[17, j]);
                 if (j == 0) { Game1.loadProgress = 0.8444f; }
                 miniGames[18, j] = new Rain(game, j, 18);
-                game.Components.Add((Rain)miniGames[18, j]);
+                Game1.addComponent(game, (Rain)miniGames[18, j]);
                 if (j == 0) { Game1.loadProgress = 0.8452f; }
                 miniGames[19, j] = new Road(game, j, 19);
-                game.Components.Add((Road)miniGames[19, j]);
+                Game1.addComponent(game, (Road)miniGames[19, j]);
                 if (j == 0) { Game1.loadProgress = 0.8459f; }
                 miniGames[20, j] = new Snake(game, j, 20);
-                game.Components.Add((Snake)miniGames[20, j]);
+                Game1.addComponent(game, (Snake)miniGames[20, j]);
                 if (j == 0) { Game1.loadProgress = 0.8466f; }
                 miniGames[21, j] = new Spin(game, j, 21);
-                game.Components.Add((Spin)miniGames[21, j]);
+                Game1.addComponent(game, (Spin)miniGames[21, j]);
                 if (j == 0) { Game1.loadProgress = 0.8474f; }
                 miniGames[22, j] = new Split(game, j, 22);
-                game.Components.Add((Split)miniGames[22, j]);
+                Game1.addComponent(game, (Split)miniGames[22, j]);
                 if (j == 0) { Game1.loadProgress = 0.8482f; }
                 miniGames[23, j] = new Squash(game, j, 23);
-                game.Components.Add((Squash)miniGames[23, j]);
+                Game1.addComponent(game, (Squash)miniGames[23, j]);
                 if (j == 0) { Game1.loadProgress = 0.8489f; }
                 miniGames[24, j] = new Tennis(game, j, 24);
-                game.Components.Add((Tennis)miniGames[24, j]);
+                Game1.addComponent(game, (Tennis)miniGames[24, j]);
                 if (j == 0) { Game1.loadProgress = 0.8496f; }
                 miniGames[25, j] = new Tunnel(game, j, 25);
-                game.Components.Add((Tunnel)miniGames[25, j]);
+                Game1.addComponent(game, (Tunnel)miniGames[25, j]);
                 if (j == 0) { Game1.loadProgress = 0.8503f; }
                 miniGames[26, j] = new _AttemptResults(game, j, 26);
-                game.Components.Add((_AttemptResults)miniGames[26, j]);
+                Game1.addComponent(game, (_AttemptResults)miniGames[26, j]);
                 if (j == 0) { Game1.loadProgress = 0.8509f; }
                 miniGames[27, j] = new _PreAttempt(game, j, 27);
-                game.Components.Add((_PreAttempt)miniGames[27, j]);
+                Game1.addComponent(game, (_PreAttempt)miniGames[27, j]);
                 if (j == 0) { Game1.loadProgress = 0.862f; }
                 miniGames[28, j] = new _FinalResults(game, j, 28);
-                game.Components.Add((_FinalResults)miniGames[28, j]);
+                Game1.addComponent(game, (_FinalResults)miniGames[28, j]);
                 if (j == 0) { Game1.loadProgress = 0.8633f; }
             }
             #endregion
@@ -400,7 +400,7 @@ namespace MinigameMarathon
             }
             #endregion
             // Shows the disconnect message that the checks in Update switch on.
-            game.Components.Add(new ControllerDisconnect(game, "CONTROLLER DISCONNECTED", 1, 1000640, 1000250, Color.Tomato));
+            Game1.addComponent(game, new ControllerDisconnect(game, "CONTROLLER DISCONNECTED", 1, 1000640, 1000250, Color.Tomato));
             Game1.loadProgress = 0.9358f;
         }
 

@@ -370,11 +370,11 @@ namespace MinigameMarathon
             resetCalled = true;
 
             //set guide buttons
-            for (int a = 0; a < 3; a++)
+            for (int a = 0; a < 4; a++)
             {
-                // Only controller slots 0 to 2 are replaced here, and the menu's own slot is
-                // always the target, so the prompt text ends up naming only that controller's
-                // guide button.
+                // Every other controller slot is replaced here, and the menu's own slot is always
+                // the target, so the prompt text ends up naming only that controller's guide
+                // button.
                 if (a != menuPlayerIndexValues[currentMenu])
                 {
                     menuSettings.normalOptionText = menuSettings.normalOptionText.Replace(guideButtonText[a], guideButtonText[menuPlayerIndexValues[currentMenu]]);
@@ -468,10 +468,10 @@ namespace MinigameMarathon
                     }
                     else
                     {
-                        // currentMenu is left as it is here, unlike the path where a selection
-                        // ends with no next menu, so getCurrentMenu still reports the last menu
-                        // after leaveMenu(null).
+                        // As when a selection ends with no next menu, currentMenu goes to -1, so
+                        // getCurrentMenu reports no menu after leaveMenu(null).
                         menuCounter = int.MinValue;
+                        currentMenu = -1;
                     }
                     calledFromLeaveMenu = false;
                 }

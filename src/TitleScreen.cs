@@ -349,7 +349,7 @@ namespace MinigameMarathon
             menuSelectSound = game.Content.Load<SoundEffect>("audio\\menuselect");
             // MenuEngine must be added before the addMenu calls below, which register menus with
             // it statically.
-            game.Components.Add(new MenuEngine(game, new MenuEngine.MenuSettings(20, 4, game.Content.Load<SoundEffect>("audio\\menumove"),
+            Game1.addComponent(game, new MenuEngine(game, new MenuEngine.MenuSettings(20, 4, game.Content.Load<SoundEffect>("audio\\menumove"),
                 menuSelectSound, "{g0}{a} Select {b} Back", "{g0}{lb}/{rb} Select {b} Back", 1), new MenuEngine.MenuTitleFormat(1, 1000640, 335, 0, 360, Color.CornflowerBlue),
                 new MenuEngine.MenuItemsFormat(1, 1000640, 375, 0, 40, -300, allMinigamesOnScreenFrames, 360, 360, Color.White, new Color(176, 176, 255)),
                 new MenuEngine.MenuDescriptionFormat(0, 1000640, 605, 0, 130, Color.CornflowerBlue, 22, 28, true, 20, new Color(176, 176, 255))));
@@ -404,7 +404,7 @@ namespace MinigameMarathon
             // loadMainStorage and saveMainStorage move the MainStorage struct in and out as an
             // object. The returned index is the handle that save() takes.
             storageFileIndex = storage.addFilename("main.dat", uniqueCode, typeof(MainStorage), loadMainStorage, saveMainStorage, 1, true);
-            game.Components.Add(storage);
+            Game1.addComponent(game, storage);
 
             //get an intro order
             Game1.loadProgress = 0.6883f;

@@ -43,7 +43,7 @@ namespace MinigameMarathon
             {
                 loadedStaticStuff = true;
                 resultsSong = game.Content.Load<Song>("audio\\section");
-                game.Components.Add(new OnlineScores(game, 4, 500, false, TitleScreen.storage, NetworkSessionType.PlayerMatch, 0.75f));
+                Game1.addComponent(game, new OnlineScores(game, 4, 500, false, TitleScreen.storage, NetworkSessionType.PlayerMatch, 0.75f));
             }
         }
 

@@ -1,3 +1,4 @@
+using System.Reflection;
 using MinigameMarathon;
 using Xunit;
 
@@ -14,11 +15,24 @@ namespace MinigameMarathon.Tests
         }
 
         [Fact]
-        public void TheGameLoadsItsContentAndReachesTheTitleScreen()
+        public void TheGameLoadsItsContentReachesTheTitleScreenAndBLeavesTheMainMenuForPressStart()
         {
             Assert.Equal(Game1.GameState.TitleScreen, Game1.gameState);
             Assert.Equal(1f, Game1.loadProgress);
             Assert.True(host.Until(() => Storage.allStorageIdle()));
+
+            // B on the main menu goes back to the press-start prompt with no menu left open, and
+            // Start opens the main menu again.
+            host.ToMainMenu();
+            host.Hold("b");
+            Assert.True(host.Until(() => pressStartZoom() == 0 && MenuEngine.getCurrentMenu() == ""));
+            host.Hold("start");
+            Assert.True(host.Until(() => MenuEngine.getCurrentMenu() == "Main Menu" && GameHost.onMenus()));
+        }
+
+        private static int pressStartZoom()
+        {
+            return (int)typeof(TitleScreen).GetField("pressStartZoom", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         }
     }
 }
