@@ -294,7 +294,8 @@ namespace MinigameMarathon
 
                 // The picture and score are stored by controller index, matching the lookups in
                 // getGamerPictureControllerIndex and getGamerScoreControllerIndex.
-                gamerPictures[playerIndexToInt(gamer.PlayerIndex)] = Texture2D.FromStream(game.GraphicsDevice, gamerProfile.GetGamerPicture());
+                using (System.IO.Stream gamerPicture = gamerProfile.GetGamerPicture())
+                    gamerPictures[playerIndexToInt(gamer.PlayerIndex)] = Texture2D.FromStream(game.GraphicsDevice, gamerPicture);
                 gamerScores[playerIndexToInt(gamer.PlayerIndex)] = gamerProfile.GamerScore;
             }
             catch
@@ -307,8 +308,8 @@ namespace MinigameMarathon
 
             // The delegates are deferred to Update whether the load succeeded or failed, so a
             // sign-in always reaches the joined handlers.
-            callSignInDelegates = true;
             signInDelegatesGamer = gamer;
+            callSignInDelegates = true;
         }
 
         private void gamerSignedOut(object sender, SignedOutEventArgs e)
@@ -1827,9 +1828,9 @@ namespace MinigameMarathon
         {
             try
             {
-                // If the keyboard is cancelled or fails, the caller gets the default text, so the
-                // callback is always invoked exactly once per request.
-                keyboardInputDelegateFunction(Guide.EndShowKeyboardInput(result));
+                // If the keyboard is cancelled (the result is null) or fails, the caller gets the
+                // default text, so the callback is always invoked exactly once per request.
+                keyboardInputDelegateFunction(Guide.EndShowKeyboardInput(result) ?? keyboardDefaultText);
             }
             catch
             {

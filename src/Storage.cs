@@ -56,7 +56,7 @@ namespace MinigameMarathon
         public static bool disableSaving = false;
         private static bool diskIconDrawnThisFrame = false;
 
-        private static List<string> filesThatFailedToLoad = new List<string>();
+        private List<string> filesThatFailedToLoad = new List<string>();
 
         public Storage(Game game, PlayerIndex? playerIndex)
             : base(game)
@@ -667,8 +667,7 @@ namespace MinigameMarathon
             {
                 if (storageDeviceState == StorageDeviceState.Loading)
                 {
-                    // The list of failed files is static, so it is shared by every Storage
-                    // instance and is rebuilt on each load.
+                    // The list of failed files is rebuilt on each load.
                     filesThatFailedToLoad.Clear();
                     bool errorWhileLoading = false;
 
@@ -741,7 +740,7 @@ namespace MinigameMarathon
             }
         }
 
-        private static int lastFileIndexAttemptedToSave = 0;
+        private int lastFileIndexAttemptedToSave = 0;
 
         private void saveOnSeparateThread()
         {
@@ -774,15 +773,14 @@ namespace MinigameMarathon
                     {
                         try
                         {
-                            // The data is serialized before the container is opened. A
-                            // serialization error on the first file therefore skips
-                            // EndOpenContainer and turns into a save error.
-                            putDataStructureInByteArray(i);
-
+                            // The container is opened before the first file's data is
+                            // serialized, so a serialization error fails only that file.
                             if (i == fileIndexStart)
                             {
                                 saveStorageContainer = storageDevice.EndOpenContainer(saveIAsyncResult);
                             }
+
+                            putDataStructureInByteArray(i);
 
                             // FileMode.Create truncates the existing file, so a partial write
                             // replaces the previous good copy.
