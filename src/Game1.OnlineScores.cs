@@ -376,17 +376,20 @@ namespace MinigameMarathon
         public static void onlineScoreDataReceived(PacketReader packetReader, int senderIndex)
         {
             //Add the message data to the online score data queue
-            receiveDataPacketReaders.Add(packetReader);
+            lock (receiveDataPacketReaders) receiveDataPacketReaders.Add(packetReader);
 
             //Send back the confirmation message
             if (senderIndex != -1)
             {
-                Network.packetWriter.Write(networkScoreDataReceivedCode);
-                Network.packetWriter.Write(Input.getGamerTagPlayerIndex(0));
-                Network.sendData(SendDataOptions.Reliable, Network.networkSession.AllGamers[senderIndex]);
-                if (diagnostics)
+                lock (Network.packetWriter)
                 {
-                    diagnosticsString = "SC*" + diagnosticsString;
+                    Network.packetWriter.Write(networkScoreDataReceivedCode);
+                    Network.packetWriter.Write(Input.getGamerTagPlayerIndex(0));
+                    Network.sendData(SendDataOptions.Reliable, Network.networkSession.AllGamers[senderIndex]);
+                    if (diagnostics)
+                    {
+                        diagnosticsString = "SC*" + diagnosticsString;
+                    }
                 }
             }
         }
@@ -408,8 +411,8 @@ namespace MinigameMarathon
                 //Flush any packets and recipients if the highscores are no longer being synchronized
                 if (syncOnlineScores == 0)
                 {
-                    receiveDataPacketReaders.Clear();
-                    sendDataRecipients.Clear();
+                    lock (receiveDataPacketReaders) receiveDataPacketReaders.Clear();
+                    lock (sendDataRecipients) sendDataRecipients.Clear();
                 }
 
                 //Nothing to do, wait
@@ -436,7 +439,7 @@ namespace MinigameMarathon
                         //Abort this request if the player managed to sign out between the call and execution of the register score function
                         if (!Input.playerSignedIn(playerIndex))
                         {
-                            registerScoreQueue.RemoveAt(0);
+                            lock (registerScoreQueue) registerScoreQueue.RemoveAt(0);
                             continue;
                         }
 
@@ -590,7 +593,7 @@ namespace MinigameMarathon
                         //Merge the score in the online score list unless the session is online and the player is not signed in to Live
                         if (networkSessionType == NetworkSessionType.PlayerMatch && !Input.playerSignedInToLive(playerIndex))
                         {
-                            registerScoreQueue.RemoveAt(0);
+                            lock (registerScoreQueue) registerScoreQueue.RemoveAt(0);
                             continue;
                         }
                         bool onlineScoreIsInList = false;
@@ -640,7 +643,7 @@ namespace MinigameMarathon
                         }
                         if (onlineScoreIsInList)
                         {
-                            registerScoreQueue.RemoveAt(0);
+                            lock (registerScoreQueue) registerScoreQueue.RemoveAt(0);
                             continue;
                         }
                         // A tag not yet in the online table walks up from the last slot. Each
@@ -690,7 +693,7 @@ namespace MinigameMarathon
                         }
 
                         //Remove the score registration request from the queue after the merge has been made
-                        registerScoreQueue.RemoveAt(0);
+                        lock (registerScoreQueue) registerScoreQueue.RemoveAt(0);
                     }
 
                     //Required to resend high scores to everyone in the hope that whoever needs to know gets to know the new score
@@ -758,7 +761,7 @@ namespace MinigameMarathon
                         }
 
                         //Remove the packet from the queue
-                        receiveDataPacketReaders.RemoveAt(0);
+                        lock (receiveDataPacketReaders) receiveDataPacketReaders.RemoveAt(0);
                     }
                     // A completed merge resets the session countdown, keeping the session alive
                     // while data is still arriving.
@@ -771,42 +774,47 @@ namespace MinigameMarathon
                 //Move onto any data message recipients queued to be sent out to
                 else if (sendDataRecipients.Count > 0)
                 {
-                    // One packet is built for all recipients: code 255, then every group and slot
-                    // as score, name and date ticks. The receiving side parses it in that order.
-                    Network.packetWriter.Write(networkScoreDataCode);
-                    for (int i = 0; i < scoreGroups; i++)
+                    lock (Network.packetWriter)
                     {
-                        for (int j = 0; j < scoresPerGroup; j++)
+                        // The writer is shared with the game thread's confirmations, so the packet
+                        // is built and sent under its lock. One packet is built for all
+                        // recipients: code 255, then every group and slot as score, name and date
+                        // ticks. The receiving side parses it in that order.
+                        Network.packetWriter.Write(networkScoreDataCode);
+                        for (int i = 0; i < scoreGroups; i++)
                         {
-                            Network.packetWriter.Write(onlineScoresStructure.highScoreScores[i, j]);
-                            Network.packetWriter.Write(onlineScoresStructure.highScoreNames[i, j]);
-                            Network.packetWriter.Write(onlineScoresStructure.highScoreDates[i, j].Ticks);
-                        }
-                    }
-
-                    //Send out the data to the intended recipients
-                    while (sendDataRecipients.Count > 0)
-                    {
-                        // A failed send is only reported on the overlay. The recipient is still
-                        // removed, and no retry is queued.
-                        try
-                        {
-                            Network.sendData(SendDataOptions.Reliable, sendDataRecipients[0]);
-                            if (diagnostics)
+                            for (int j = 0; j < scoresPerGroup; j++)
                             {
-                                diagnosticsString = "S:" + sendDataRecipients[0].Gamertag + "*" + diagnosticsString;
-                            }
-                        }
-                        catch (Exception catchException)
-                        {
-                            if (diagnostics)
-                            {
-                                diagnosticsString = "S: FAIL: " + catchException.Message + "*" + diagnosticsString;
+                                Network.packetWriter.Write(onlineScoresStructure.highScoreScores[i, j]);
+                                Network.packetWriter.Write(onlineScoresStructure.highScoreNames[i, j]);
+                                Network.packetWriter.Write(onlineScoresStructure.highScoreDates[i, j].Ticks);
                             }
                         }
 
-                        //Remove the recipient from the queue
-                        sendDataRecipients.RemoveAt(0);
+                        //Send out the data to the intended recipients
+                        while (sendDataRecipients.Count > 0)
+                        {
+                            // A failed send is only reported on the overlay. The recipient is
+                            // still removed, and no retry is queued.
+                            try
+                            {
+                                Network.sendData(SendDataOptions.Reliable, sendDataRecipients[0]);
+                                if (diagnostics)
+                                {
+                                    diagnosticsString = "S:" + sendDataRecipients[0].Gamertag + "*" + diagnosticsString;
+                                }
+                            }
+                            catch (Exception catchException)
+                            {
+                                if (diagnostics)
+                                {
+                                    diagnosticsString = "S: FAIL: " + catchException.Message + "*" + diagnosticsString;
+                                }
+                            }
+
+                            //Remove the recipient from the queue
+                            lock (sendDataRecipients) sendDataRecipients.RemoveAt(0);
+                        }
                     }
                 }
 
@@ -940,7 +948,7 @@ namespace MinigameMarathon
         private static void sendScoreData(NetworkGamer networkGamer)
         {
             //Queue for asynchronous packet writing and sending
-            sendDataRecipients.Add(networkGamer);
+            lock (sendDataRecipients) sendDataRecipients.Add(networkGamer);
         }
 
 
@@ -972,7 +980,7 @@ namespace MinigameMarathon
             //Require a valid date time to prevent data corruption
             if (currentDateTime != DateTime.MinValue && currentDateTime != DateTime.MaxValue)
             {
-                registerScoreQueue.Add(new RegisterScoreStructure(playerIndex, scoreGroup, score, currentDateTime));
+                lock (registerScoreQueue) registerScoreQueue.Add(new RegisterScoreStructure(playerIndex, scoreGroup, score, currentDateTime));
             }
         }
 

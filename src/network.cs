@@ -218,11 +218,9 @@ namespace MinigameMarathon
                 networkJoiningCancelled = false;
                 List<SignedInGamer> localGamers = new List<SignedInGamer>();
                 localGamers.Add(gamerWhoHasAcceptedInvite);
-                NetworkSession.BeginJoinInvited(localGamers, gameJoinedInvited, null);
 
-                // These callbacks are assigned after BeginJoinInvited starts; gameJoinedInvited
-                // reads them, so it relies on the join not completing before the following lines
-                // run.
+                // These callbacks are assigned before BeginJoinInvited starts, because
+                // gameJoinedInvited reads them and the join may complete on another thread at once.
                 succeedEvent = networkInviteSucceedEvent;
                 failEvent = networkInviteFailEvent;
                 gamerJoinDelegate = networkInviteGamerJoinDelegate;
@@ -230,7 +228,7 @@ namespace MinigameMarathon
                 getProfiles = networkInviteGetProfiles;
                 getAvatars = networkInviteGetAvatars;
                 enableVoice = networkInviteEnableVoice;
-
+                NetworkSession.BeginJoinInvited(localGamers, gameJoinedInvited, null);
             }
 
             // Received data is only pumped while a session is live and content is not loading;
@@ -271,7 +269,6 @@ namespace MinigameMarathon
             // Cleared after endNetworkSession set it, so this request's callback is accepted while
             // older ones stay cancelled.
             networkHostingCancelled = false;
-            NetworkSession.BeginCreate(networkSessionType, localGamers, maximumGamers, privateGamerSlots, networkSessionProperties, gameHosted, null);
 
             Network.succeedEvent = succeedEvent;
             Network.failEvent = failEvent;
@@ -281,6 +278,9 @@ namespace MinigameMarathon
             Network.getAvatars = getAvatars;
             Network.allowJoinInProgress = allowJoinInProgress;
             Network.enableVoice = enableVoice;
+            // Started once the settings above are in place, since gameHosted may run at once on
+            // another thread.
+            NetworkSession.BeginCreate(networkSessionType, localGamers, maximumGamers, privateGamerSlots, networkSessionProperties, gameHosted, null);
         }
 
         private static void gameHosted(IAsyncResult result)
@@ -348,8 +348,8 @@ namespace MinigameMarathon
             }
 
             // Marks the profile as loading so getGamerPicture shows the animated ticker until
-            // getProfileCompleted clears it; this stays true when getProfiles is off.
-            gettingGamerProfile[e.Gamer.Id] = true;
+            // getProfileCompleted clears it; nothing is loading when getProfiles is off.
+            gettingGamerProfile[e.Gamer.Id] = getProfiles;
 
             if (networkSession.SessionState == NetworkSessionState.Lobby && networkSession.IsHost)
             {
@@ -420,7 +420,9 @@ namespace MinigameMarathon
             {
                 GamerProfile gamerProfile = gamer.EndGetProfile(result);
 
-                Texture2D gamerPicture = Texture2D.FromStream(game.GraphicsDevice, gamerProfile.GetGamerPicture());
+                Texture2D gamerPicture;
+                using (System.IO.Stream pictureStream = gamerProfile.GetGamerPicture())
+                    gamerPicture = Texture2D.FromStream(game.GraphicsDevice, pictureStream);
                 gamerPicture.Tag = networkSession.AllGamers[gamerIndex].Id;
 
                 gamerPictures.Add(gamerPicture);
@@ -511,8 +513,8 @@ namespace MinigameMarathon
         }
 
         /// <summary>
-        /// If BeginJoin throws at once, the given failEvent is called directly, and the stored
-        /// callbacks remain those of the earlier request.
+        /// The callbacks are stored before BeginJoin, since gameJoined may run at once on another
+        /// thread. If BeginJoin throws at once, the given failEvent is called directly.
         /// </summary>
         public static void joinGame(AvailableNetworkSession availableNetworkSession, FailOrSucceedEvent succeedEvent, FailOrSucceedEvent failEvent, GamerJoinEvent gamerJoinDelegate, GamerLeaveEvent gamerLeaveDelegate, bool getProfiles, bool getAvatars, bool enableVoice)
         {
@@ -521,17 +523,6 @@ namespace MinigameMarathon
             networkState = NetworkState.Joining;
             networkJoiningCancelled = false;
 
-            try
-            {
-                NetworkSession.BeginJoin(availableNetworkSession, gameJoined, null);
-            }
-            catch
-            {
-                networkJoiningCancelled = true;
-                failEvent();
-                return;
-            }
-
             Network.succeedEvent = succeedEvent;
             Network.failEvent = failEvent;
             Network.gamerJoinDelegate = gamerJoinDelegate;
@@ -539,6 +530,18 @@ namespace MinigameMarathon
             Network.getProfiles = getProfiles;
             Network.getAvatars = getAvatars;
             Network.enableVoice = enableVoice;
+
+            try
+            {
+                NetworkSession.BeginJoin(availableNetworkSession, gameJoined, null);
+            }
+            catch
+            {
+                networkJoiningCancelled = true;
+                if (failEvent != null)
+                    failEvent();
+                return;
+            }
         }
 
         private static void gameJoined(IAsyncResult result)
