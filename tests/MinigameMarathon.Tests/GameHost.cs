@@ -50,7 +50,13 @@ namespace MinigameMarathon.Tests
         /// <summary>True once the press-start zoom has finished and the menus take input.</summary>
         public static bool onMenus()
         {
-            return (int)typeof(TitleScreen).GetField("pressStartZoom", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) >= 30 && !MenuEngine.menuCurrentlyTransitioning();
+            return pressStartZoom() >= 30 && !MenuEngine.menuCurrentlyTransitioning();
+        }
+
+        /// <summary>The title screen's press-start counter: 0 waits for a controller to join.</summary>
+        public static int pressStartZoom()
+        {
+            return (int)typeof(TitleScreen).GetField("pressStartZoom", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         }
 
         /// <summary>Dismisses any message and backs out of menus to the main menu.</summary>

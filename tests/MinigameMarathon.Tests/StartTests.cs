@@ -1,4 +1,3 @@
-using System.Reflection;
 using MinigameMarathon;
 using Xunit;
 
@@ -25,14 +24,9 @@ namespace MinigameMarathon.Tests
             // Start opens the main menu again.
             host.ToMainMenu();
             host.Hold("b");
-            Assert.True(host.Until(() => pressStartZoom() == 0 && MenuEngine.getCurrentMenu() == ""));
+            Assert.True(host.Until(() => GameHost.pressStartZoom() == 0 && MenuEngine.getCurrentMenu() == ""));
             host.Hold("start");
             Assert.True(host.Until(() => MenuEngine.getCurrentMenu() == "Main Menu" && GameHost.onMenus()));
-        }
-
-        private static int pressStartZoom()
-        {
-            return (int)typeof(TitleScreen).GetField("pressStartZoom", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         }
     }
 }
