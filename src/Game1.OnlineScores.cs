@@ -57,7 +57,7 @@ namespace MinigameMarathon
         /// One thread handles all score registration, merging, packet sending and save requests. It
         /// runs until Game1.terminateThreads is set.
         /// </summary>
-        private static Thread sendReceiveRegisterAnSaveThread = new Thread(sendReceiveRegisterAnSaveThreadMethod);
+        private static Thread sendReceiveRegisterAndSaveThread = new Thread(sendReceiveRegisterAndSaveThreadMethod);
         private static List<PacketReader> receiveDataPacketReaders = new List<PacketReader>();
         private static List<NetworkGamer> sendDataRecipients = new List<NetworkGamer>();
 
@@ -153,7 +153,7 @@ namespace MinigameMarathon
             Network.addReadDataDelegateFunction(networkScoreDataReceivedCode, onlineScoreDataReceivedConfirmed, false, false);
 
             //Start async communications
-            sendReceiveRegisterAnSaveThread.Start();
+            sendReceiveRegisterAndSaveThread.Start();
         }
 
 
@@ -401,7 +401,7 @@ namespace MinigameMarathon
         /// received packets, then sends, then a requested save. It sleeps 100 ms only when there is
         /// none of these.
         /// </summary>
-        private static void sendReceiveRegisterAnSaveThreadMethod()
+        private static void sendReceiveRegisterAndSaveThreadMethod()
         {
             //Run this thread on hardware thread 5
             Thread.CurrentThread.SetProcessorAffinity(new int[] { 5 });

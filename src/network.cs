@@ -57,8 +57,8 @@ namespace MinigameMarathon
         /// One handler per message id byte, so 256 slots cover every value the first byte of a
         /// packet can take.
         /// </summary>
-        private static ReadData[] readDataDelegates = new ReadData[(int)Byte.MaxValue + 1];
-        private static bool[] readDataDelegatesReturnToSender = new bool[(int)Byte.MaxValue + 1];
+        private static ReadData[] readDataDelegates = new ReadData[Byte.MaxValue + 1];
+        private static bool[] readDataDelegatesReturnToSender = new bool[Byte.MaxValue + 1];
 
         /// <summary>
         /// Start as true so a stray async completion before any request is treated as cancelled.
@@ -90,7 +90,7 @@ namespace MinigameMarathon
         private static string[] fixedGamerTags = new string[31];
         private static Texture2D[] fixedGamerPictures = new Texture2D[31];
         private static int[] fixedGamerscores = new int[31];
-        private static bool[] gettingGamerProfile = new bool[(int)Byte.MaxValue + 1];
+        private static bool[] gettingGamerProfile = new bool[Byte.MaxValue + 1];
 
         public static NetworkSessionType networkSessionType;
 
@@ -99,14 +99,14 @@ namespace MinigameMarathon
         private static Texture2D[] smallTickerImages = new Texture2D[8];
         public static Texture2D tickerImage;
 
-        private static bool[] readDataDelegatesReturnFixedSender = new bool[(int)Byte.MaxValue + 1];
+        private static bool[] readDataDelegatesReturnFixedSender = new bool[Byte.MaxValue + 1];
         /// <summary>
         /// Maps a gamer Id to that gamer's position at the last fixNetworkState call, so handlers
         /// see a stable index even after others leave.
         /// </summary>
-        private static byte[] fixedSenderIndexValues = new byte[(int)Byte.MaxValue + 1];
+        private static byte[] fixedSenderIndexValues = new byte[Byte.MaxValue + 1];
         private static byte[] fixedNetworkIDs = new byte[31];
-        private static AvatarDescription[] avatarDescriptions = new AvatarDescription[(int)Byte.MaxValue + 1];
+        private static AvatarDescription[] avatarDescriptions = new AvatarDescription[Byte.MaxValue + 1];
         private static string[] inviteLoadingMessage;
         private static byte inviteLoadingFontSize;
         private static int inviteLoadingTextX, inviteLoadingTextY;
@@ -715,7 +715,7 @@ namespace MinigameMarathon
 
                         for (int j = 0; j < networkSession.AllGamers.Count; j++)
                         {
-                            if ((object)networkSession.AllGamers[j] == (object)sender)
+                            if (networkSession.AllGamers[j] == sender)
                             {
                                 senderIndex = j;
                                 break;
