@@ -49,30 +49,30 @@ namespace MinigameMarathon
 					if (this.gameType == MiniGame.GameType.Demo) {
 						// The demo bat eases a quarter of the way toward the ball each update,
 						// with a small wave so it does not hit dead centre every time.
-						this.batX = MathHelper.Clamp(this.batX * 0.75f + this.ballPosition.X * 0.25f + UsefulStuff.wave(250, 0.35f, 0f), 1.5f + (float)Bricks.halfBatWidth[(int)this.gameType], (float)(30 - Bricks.halfBatWidth[(int)this.gameType]) - 0.5f);
+						this.batX = MathHelper.Clamp(this.batX * 0.75f + this.ballPosition.X * 0.25f + UsefulStuff.wave(250, 0.35f, 0f), 1.5f + Bricks.halfBatWidth[(int)this.gameType], 30 - Bricks.halfBatWidth[(int)this.gameType] - 0.5f);
 					} else {
-						if (Math.Abs(Input.amountLeftThumbstickX(this.playerIndex, true)) > 0.10000000149011612) {
-							this.batSpeed = MathHelper.Clamp(this.batSpeed + Input.amountLeftThumbstickX(this.playerIndex, true) / 5f, -0.6f, 0.6f);
+						if (Math.Abs(Input.amountLeftThumbstickX(this.playerIndex, true)) > 0.1f) {
+							this.batSpeed = MathHelper.Clamp(this.batSpeed + Input.amountLeftThumbstickX(this.playerIndex, true) / 5f, -Bricks.batTerminalVelocity, Bricks.batTerminalVelocity);
 						} else {
 							this.batSpeed *= 0.75f;
 						}
 						this.batX += this.batSpeed;
 						// A move that would carry the bat past a wall is undone and the bat
 						// bounces back at half speed.
-						if (this.batX < 1.5f + (float)Bricks.halfBatWidth[(int)this.gameType] || this.batX > (float)(30 - Bricks.halfBatWidth[(int)this.gameType]) - 0.5f) {
+						if (this.batX < 1.5f + Bricks.halfBatWidth[(int)this.gameType] || this.batX > 30 - Bricks.halfBatWidth[(int)this.gameType] - 0.5f) {
 							this.batX -= this.batSpeed;
 							this.batSpeed = -this.batSpeed / 2f;
 						}
 					}
-					Vector2 vector = this.ballPosition;
+					Vector2 previousBallPosition = this.ballPosition;
 					this.ballPosition += this.ballDirection;
 					// The previous Y must be above 14.4, so a ball already below the bat line
 					// cannot be caught from underneath.
-					if (vector.Y < 14.4f && this.ballPosition.Y > 13.5f && this.ballPosition.X > this.batX - (float)Bricks.halfBatWidth[(int)this.gameType] - 1f && this.ballPosition.X < this.batX + (float)Bricks.halfBatWidth[(int)this.gameType] && this.ballDirection.Y > 0f) {
+					if (previousBallPosition.Y < 14.4f && this.ballPosition.Y > 13.5f && this.ballPosition.X > this.batX - Bricks.halfBatWidth[(int)this.gameType] - 1f && this.ballPosition.X < this.batX + Bricks.halfBatWidth[(int)this.gameType] && this.ballDirection.Y > 0f) {
 						// The hit point across the bat maps to an X component from -0.3927 to
 						// +0.3927 (plus or minus a quarter pi over two), so the left edge sends
 						// the ball left and the right edge sends it right.
-						this.ballDirection.X = UsefulStuff.transition((int)((this.batX - (float)Bricks.halfBatWidth[(int)this.gameType] - 1f) * 100f), (int)((this.batX + (float)Bricks.halfBatWidth[(int)this.gameType]) * 100f), (int)(this.ballPosition.X * 100f), false, false, 0.7853982f) - 0.3926991f;
+						this.ballDirection.X = UsefulStuff.transition((int)((this.batX - Bricks.halfBatWidth[(int)this.gameType] - 1f) * 100f), (int)((this.batX + Bricks.halfBatWidth[(int)this.gameType]) * 100f), (int)(this.ballPosition.X * 100f), false, false, MathHelper.PiOver4) - MathHelper.PiOver4 / 2f;
 						// Stepping back before reversing keeps the ball from staying past the
 						// boundary and bouncing again on the next update.
 						this.ballPosition.Y -= this.ballDirection.Y;
@@ -100,46 +100,46 @@ namespace MinigameMarathon
 						this.ballDirection.X = -this.ballDirection.X;
 						GameControl.playBounceSound = 0f;
 					}
-					float num = 3.40282347E+38f;
-					int num2 = -1;
-					int num3 = -1;
-					bool? flag = null;
+					float nearestBrickDistance = float.MaxValue;
+					int nearestBrickX = -1;
+					int nearestBrickY = -1;
+					bool? nearestBrickBouncesY = null;
 					for (int i = 0; i < this.bricksX; i++) {
 						for (int j = 0; j < this.bricksY; j++) {
 							// Only the brick nearest the ball's position before the move is taken,
 							// so one step can never break two bricks or flip the ball twice.
-							float num4 = Vector2.Distance(vector, new Vector2((float)(i * 2) + 1f + 1f, (float)(j * 2) + 1f + 1f));
-							if (num4 < num) {
-								bool? flag2 = null;
+							float brickDistance = Vector2.Distance(previousBallPosition, new Vector2(i * 2 + Bricks.brickXOffset + 1f, j * 2 + Bricks.brickYOffset + 1f));
+							if (brickDistance < nearestBrickDistance) {
+								bool? bouncesY = null;
 								// Each brick is split into four triangles meeting at its centre;
 								// the triangle the ball enters, checked against its direction of
 								// travel, decides whether Y or X is reversed.
-								if (this.ballDirection.Y > 0f && this.bricks[i, j] > 0 && this.bricks[i, j] < 100 && UsefulStuff.pointIn2DTriangle((float)(i * 2) + 1f - 0.5f, (float)(j * 2) + 1f - 0.5f, (float)(i * 2) + 1f + 1f, (float)(j * 2) + 1f + 1f, (float)(i * 2) + 1f + 2.5f, (float)(j * 2) + 1f - 0.5f, this.ballPosition.X, this.ballPosition.Y)) {
-									flag2 = new bool?(true);
-								} else if (this.ballDirection.Y < 0f && this.bricks[i, j] > 0 && this.bricks[i, j] < 100 && UsefulStuff.pointIn2DTriangle((float)(i * 2) + 1f - 0.5f, (float)(j * 2) + 1f + 2.5f, (float)(i * 2) + 1f + 1f, (float)(j * 2) + 1f + 1f, (float)(i * 2) + 1f + 2.5f, (float)(j * 2) + 1f + 2.5f, this.ballPosition.X, this.ballPosition.Y)) {
-									flag2 = new bool?(true);
-								} else if (this.ballDirection.X > 0f && this.bricks[i, j] > 0 && this.bricks[i, j] < 100 && UsefulStuff.pointIn2DTriangle((float)(i * 2) + 1f - 0.5f, (float)(j * 2) + 1f - 0.5f, (float)(i * 2) + 1f + 1f, (float)(j * 2) + 1f + 1f, (float)(i * 2) + 1f - 0.5f, (float)(j * 2) + 1f + 2.5f, this.ballPosition.X, this.ballPosition.Y)) {
-									flag2 = new bool?(false);
-								} else if (this.ballDirection.X < 0f && this.bricks[i, j] > 0 && this.bricks[i, j] < 100 && UsefulStuff.pointIn2DTriangle((float)(i * 2) + 1f + 2.5f, (float)(j * 2) + 1f - 0.5f, (float)(i * 2) + 1f + 1f, (float)(j * 2) + 1f + 1f, (float)(i * 2) + 1f + 2.5f, (float)(j * 2) + 1f + 2.5f, this.ballPosition.X, this.ballPosition.Y)) {
-									flag2 = new bool?(false);
+								if (this.ballDirection.Y > 0f && this.bricks[i, j] > 0 && this.bricks[i, j] < 100 && UsefulStuff.pointIn2DTriangle(i * 2 + Bricks.brickXOffset - 0.5f, j * 2 + Bricks.brickYOffset - 0.5f, i * 2 + Bricks.brickXOffset + 1f, j * 2 + Bricks.brickYOffset + 1f, i * 2 + Bricks.brickXOffset + 2.5f, j * 2 + Bricks.brickYOffset - 0.5f, this.ballPosition.X, this.ballPosition.Y)) {
+									bouncesY = true;
+								} else if (this.ballDirection.Y < 0f && this.bricks[i, j] > 0 && this.bricks[i, j] < 100 && UsefulStuff.pointIn2DTriangle(i * 2 + Bricks.brickXOffset - 0.5f, j * 2 + Bricks.brickYOffset + 2.5f, i * 2 + Bricks.brickXOffset + 1f, j * 2 + Bricks.brickYOffset + 1f, i * 2 + Bricks.brickXOffset + 2.5f, j * 2 + Bricks.brickYOffset + 2.5f, this.ballPosition.X, this.ballPosition.Y)) {
+									bouncesY = true;
+								} else if (this.ballDirection.X > 0f && this.bricks[i, j] > 0 && this.bricks[i, j] < 100 && UsefulStuff.pointIn2DTriangle(i * 2 + Bricks.brickXOffset - 0.5f, j * 2 + Bricks.brickYOffset - 0.5f, i * 2 + Bricks.brickXOffset + 1f, j * 2 + Bricks.brickYOffset + 1f, i * 2 + Bricks.brickXOffset - 0.5f, j * 2 + Bricks.brickYOffset + 2.5f, this.ballPosition.X, this.ballPosition.Y)) {
+									bouncesY = false;
+								} else if (this.ballDirection.X < 0f && this.bricks[i, j] > 0 && this.bricks[i, j] < 100 && UsefulStuff.pointIn2DTriangle(i * 2 + Bricks.brickXOffset + 2.5f, j * 2 + Bricks.brickYOffset - 0.5f, i * 2 + Bricks.brickXOffset + 1f, j * 2 + Bricks.brickYOffset + 1f, i * 2 + Bricks.brickXOffset + 2.5f, j * 2 + Bricks.brickYOffset + 2.5f, this.ballPosition.X, this.ballPosition.Y)) {
+									bouncesY = false;
 								}
-								if (flag2.HasValue) {
-									flag = flag2;
-									num2 = i;
-									num3 = j;
-									num = num4;
+								if (bouncesY.HasValue) {
+									nearestBrickBouncesY = bouncesY;
+									nearestBrickX = i;
+									nearestBrickY = j;
+									nearestBrickDistance = brickDistance;
 								}
 							}
 						}
 					}
-					if (flag.HasValue) {
+					if (nearestBrickBouncesY.HasValue) {
 						// A brick value of 100 marks it as hit: it no longer collides or counts
 						// toward clearing, and Draw counts it up to 160 as an animation frame
 						// before it is cleared to 0.
-						this.bricks[num2, num3] = 100;
+						this.bricks[nearestBrickX, nearestBrickY] = 100;
 						GameControl.playCollectSound = this.collectSoundPitch;
 						this.collectSoundPitch += this.collectSoundPitchChange;
-						if (flag.Value) {
+						if (nearestBrickBouncesY.Value) {
 							this.ballPosition.Y -= this.ballDirection.Y;
 							this.ballDirection.Y = -this.ballDirection.Y;
 						} else {
@@ -155,47 +155,47 @@ namespace MinigameMarathon
 						}
 					}
 					if (this.gameType != MiniGame.GameType.Demo) {
-						bool flag3 = true;
+						bool allBricksBroken = true;
 						for (int i = 0; i < this.bricksX; i++) {
 							for (int j = 0; j < this.bricksY; j++) {
 								if (this.bricks[i, j] > 0 && this.bricks[i, j] < 100) {
-									flag3 = false;
+									allBricksBroken = false;
 									break;
 								}
 							}
-							if (!flag3) {
+							if (!allBricksBroken) {
 								break;
 							}
 						}
-						if (flag3) {
+						if (allBricksBroken) {
 							this.ballExplosion = 1;
 							this.pass();
 						}
 					} else {
-						int i = 0;
+						int brickCount = 0;
 						for (int j = 0; j < this.bricksX; j++) {
 							for (int k = 0; k < this.bricksY; k++) {
 								if (this.bricks[j, k] != 0) {
-									i++;
+									brickCount++;
 								}
 							}
 						}
 						// Demo refills to 30 bricks, never within 8 units of the ball; it gives up
 						// after 1000 attempts so that a full grid cannot loop forever.
-						while (i < 30) {
-							int num5 = 0;
-							int num6;
-							int num7;
+						while (brickCount < 30) {
+							int attempts = 0;
+							int newBrickX;
+							int newBrickY;
 							do {
-								num5++;
-								num6 = this.random.Next(0, this.bricksX);
-								num7 = this.random.Next(0, this.bricksY);
-							} while (num5 < 1000 && (this.bricks[num6, num7] != 0 || Vector2.Distance(new Vector2((float)(num6 * 2) + 1f + 1f, (float)(num7 * 2) + 1f + 1f), this.ballPosition) < 8f));
-							if (num5 >= 1000) {
+								attempts++;
+								newBrickX = this.random.Next(0, this.bricksX);
+								newBrickY = this.random.Next(0, this.bricksY);
+							} while (attempts < 1000 && (this.bricks[newBrickX, newBrickY] != 0 || Vector2.Distance(new Vector2(newBrickX * 2 + Bricks.brickXOffset + 1f, newBrickY * 2 + Bricks.brickYOffset + 1f), this.ballPosition) < 8f));
+							if (attempts >= 1000) {
 								break;
 							}
-							this.bricks[num6, num7] = 1;
-							i++;
+							this.bricks[newBrickX, newBrickY] = 1;
+							brickCount++;
 						}
 					}
 				}
@@ -213,11 +213,7 @@ namespace MinigameMarathon
 						// Hit bricks move forward one frame each draw; at 160, Update clears them,
 						// so the break animation runs at the draw rate.
 						if (this.bricks[i, j] >= 100 && this.bricks[i, j] < 160) {
-							int[,] array = this.bricks;
-							int num = i;
-							int num2 = j;
-							int num3 = array[num, num2];
-							array[num, num2] = num3 + 1;
+							this.bricks[i, j]++;
 						}
 					}
 				}
@@ -232,7 +228,7 @@ namespace MinigameMarathon
 				this.drawObject(MiniGame.ImageType.Ball, this.ballPosition.X, this.ballPosition.Y, Color.White, 1f, this.ballExplosion);
 				// The bat image is chosen by offsetting Bat4 by the bat width, so the ImageType
 				// values have to line up with the widths used here.
-				this.drawObject(MiniGame.ImageType.Bat4 + Bricks.batWidth[(int)this.gameType], this.batX - (float)Bricks.halfBatWidth[(int)this.gameType], 14.5f, Color.LimeGreen, 1f, 0);
+				this.drawObject(MiniGame.ImageType.Bat4 + Bricks.batWidth[(int)this.gameType], this.batX - Bricks.halfBatWidth[(int)this.gameType], 14.5f, Color.LimeGreen, 1f, 0);
 				// The explosion counter stops at 60 so the animation plays only once.
 				if (this.ballExplosion > 0 && this.ballExplosion < 60) {
 					this.ballExplosion++;
@@ -269,15 +265,15 @@ namespace MinigameMarathon
 					}
 				}
 			}
-			int num = 0;
-			while (num < Bricks.bricksToRemove[(int)gameType]) {
+			int bricksRemoved = 0;
+			while (bricksRemoved < Bricks.bricksToRemove[(int)gameType]) {
 				// RockHard and Demo may remove from the whole grid; other modes avoid the outer
 				// columns, and Devious may also remove from the bottom row.
-				int num2 = this.random.Next((gameType == MiniGame.GameType.RockHard || gameType == MiniGame.GameType.Demo) ? 0 : 1, this.bricksX - ((gameType == MiniGame.GameType.RockHard || gameType == MiniGame.GameType.Demo) ? 0 : 1));
-				int num3 = this.random.Next((gameType == MiniGame.GameType.RockHard || gameType == MiniGame.GameType.Demo) ? 0 : 1, this.bricksY - ((gameType == MiniGame.GameType.Devious || gameType == MiniGame.GameType.RockHard || gameType == MiniGame.GameType.Demo) ? 0 : 1));
-				if (this.bricks[num2, num3] != 0) {
-					this.bricks[num2, num3] = 0;
-					num++;
+				int removeX = this.random.Next((gameType == MiniGame.GameType.RockHard || gameType == MiniGame.GameType.Demo) ? 0 : 1, this.bricksX - ((gameType == MiniGame.GameType.RockHard || gameType == MiniGame.GameType.Demo) ? 0 : 1));
+				int removeY = this.random.Next((gameType == MiniGame.GameType.RockHard || gameType == MiniGame.GameType.Demo) ? 0 : 1, this.bricksY - ((gameType == MiniGame.GameType.Devious || gameType == MiniGame.GameType.RockHard || gameType == MiniGame.GameType.Demo) ? 0 : 1));
+				if (this.bricks[removeX, removeY] != 0) {
+					this.bricks[removeX, removeY] = 0;
+					bricksRemoved++;
 				}
 			}
 			this.batX = 15f;
@@ -285,22 +281,22 @@ namespace MinigameMarathon
 			// The ball starts just above the bat's catch line and moves upward with a sideways
 			// slope of 0.1 to 0.3 in either direction.
 			this.ballPosition = new Vector2(14.5f, 13.49f);
-			this.ballDirection = new Vector2((float)(this.random.NextDouble() * 0.20000000298023224 + 0.10000000149011612) * (float)(this.randomBool() ? 1 : -1), -1f);
+			this.ballDirection = new Vector2((float)(this.random.NextDouble() * 0.2f + 0.1f) * (this.randomBool() ? 1 : -1), -1f);
 			this.ballDirection.Normalize();
 			this.ballDirection /= 4f;
 			this.ballExplosion = 0;
 			this.collectSoundPitch = 0f;
-			int num4 = 0;
+			int brickCount = 0;
 			for (int i = 0; i < this.bricksX; i++) {
 				for (int j = 0; j < this.bricksY; j++) {
 					if (this.bricks[i, j] == 1) {
-						num4++;
+						brickCount++;
 					}
 				}
 			}
 			// The pitch climbs by 1/n per brick, so it goes from 0 toward 1 as the last of the n
 			// bricks is broken.
-			this.collectSoundPitchChange = 1f / (float)num4;
+			this.collectSoundPitchChange = 1f / brickCount;
 		}
 		protected override void additionalUpdate()
 		{
