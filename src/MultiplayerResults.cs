@@ -397,19 +397,19 @@ namespace MinigameMarathon {
                 }
             }
 
-            int least2 = 3;
-            for (int i2 = 0; i2 < GameControl.numberOfPlayers; i2++) {
-                if (overallAttemptNumbers[i2] < least2) {
-                    least2 = overallAttemptNumbers[i2];
+            int leastOverallAttempts = 3;
+            for (i = 0; i < GameControl.numberOfPlayers; i++) {
+                if (overallAttemptNumbers[i] < leastOverallAttempts) {
+                    leastOverallAttempts = overallAttemptNumbers[i];
                 }
             }
             // The 10-point overall bonus goes to every player tied on the lowest overall attempt
             // number.
-            for (int i3 = 0; i3 < GameControl.numberOfPlayers; i3++) {
-                if (overallAttemptNumbers[i3] == least2) {
-                    overallAttemptWinner[i3] = true;
-                    points[26, i3] += 10;
-                    totalPoints[i3] += 10;
+            for (i = 0; i < GameControl.numberOfPlayers; i++) {
+                if (overallAttemptNumbers[i] == leastOverallAttempts) {
+                    overallAttemptWinner[i] = true;
+                    points[26, i] += 10;
+                    totalPoints[i] += 10;
                 }
             }
 

@@ -54,7 +54,7 @@ namespace MinigameMarathon
         /// <summary>
         /// The first four intro minigames are always these four, in random order.
         /// </summary>
-        private static readonly int[] firstPhaseIntroPossibleMinigames = new int[]{2, 16, 20, 24};//abseil, mole, rope, space
+        private static readonly int[] firstPhaseIntroPossibleMinigames = new int[]{2, 16, 20, 24};//bricks, platform, snake, tennis
         /// <summary>
         /// Final grid positions for each minigame index during the second intro phase, in screen
         /// pixels. minigameIntroY holds the matching rows.
@@ -252,9 +252,8 @@ namespace MinigameMarathon
             int timeBetweenActiveMinigames = TitleScreen.timeBetweenActiveMinigames;
             for (int i = 1; i < 26; i++)
             {
-                int variableNumber = i;
-                introStartFrames[variableNumber] = introStartFrames[variableNumber - 1] + timeBetweenActiveMinigames;
-                introEndFrames[variableNumber] = introStartFrames[variableNumber] + timeMinigamesStaysOnScreen;
+                introStartFrames[i] = introStartFrames[i - 1] + timeBetweenActiveMinigames;
+                introEndFrames[i] = introStartFrames[i] + timeMinigamesStaysOnScreen;
 
                 // Shrink after use, so each step applies to the next minigame. The floors stop the
                 // gaps reaching zero, which would give two minigames the same start frame.
@@ -267,23 +266,20 @@ namespace MinigameMarathon
             {
                 howToPlayInstructionsSplit[i] = new List<string>();
                 howToPlayInstructionsColoursSplit[i] = new List<Color>();
-                int variableNumber2 = i;
-                for (int j = 0; j < howToPlayInstructions[variableNumber2].Length; j++)
+                for (int j = 0; j < howToPlayInstructions[i].Length; j++)
                 {
-                    int variableNumber3 = j;
                     // Wraps the paragraph to 1024 pixels. Every wrapped line takes the paragraph's
                     // colour, so the text and colour lists stay the same length.
-                    string[] stringLine2 = Text.splitText(howToPlayInstructions[variableNumber2][variableNumber3], 0, 1024, 1);
-                    for (int k = 0; k < stringLine2.Length; k++)
+                    string[] wrappedLines = Text.splitText(howToPlayInstructions[i][j], 0, 1024, 1);
+                    for (int k = 0; k < wrappedLines.Length; k++)
                     {
-                        int variableNumber4 = k;
-                        howToPlayInstructionsSplit[variableNumber2].Add(stringLine2[variableNumber4]);
-                        howToPlayInstructionsColoursSplit[variableNumber2].Add(howToPlayInstructionsColours[variableNumber2][variableNumber3]);
+                        howToPlayInstructionsSplit[i].Add(wrappedLines[k]);
+                        howToPlayInstructionsColoursSplit[i].Add(howToPlayInstructionsColours[i][j]);
                     }
                     // A blank entry marks a paragraph break. Draw turns it into a 20-pixel gap
                     // instead of a 30-pixel text line.
-                    howToPlayInstructionsSplit[variableNumber2].Add("");
-                    howToPlayInstructionsColoursSplit[variableNumber2].Add(Color.White);
+                    howToPlayInstructionsSplit[i].Add("");
+                    howToPlayInstructionsColoursSplit[i].Add(Color.White);
                 }
             }
 
@@ -412,9 +408,9 @@ namespace MinigameMarathon
             // an unused one comes up. The first four slots draw only from the four-entry list, so
             // they always end up exactly those four. The list has no repeats, so every draw can
             // succeed.
-            bool[] array = new bool[26];
+            bool[] minigameChosen = new bool[26];
             for (int i = 0; i < 26; i++)
-                array[i] = false;
+                minigameChosen[i] = false;
             for (int i = 0; i < 26; )
             {
                 int randomChoice;
@@ -422,9 +418,9 @@ namespace MinigameMarathon
                     randomChoice = firstPhaseIntroPossibleMinigames[UsefulStuff.random.Next(firstPhaseIntroPossibleMinigames.Length)];
                 else
                     randomChoice = UsefulStuff.random.Next(26);
-                if (!array[randomChoice])
+                if (!minigameChosen[randomChoice])
                 {
-                    array[randomChoice] = true;
+                    minigameChosen[randomChoice] = true;
                     introMinigamesOrder[i] = randomChoice;
                     i++;
                 }
@@ -773,9 +769,9 @@ namespace MinigameMarathon
                     for (int i = 0; i < 2; i += 1)
                     {
                         // Two copies, at x = 150 and x = 932, on both sides of the menu.
-                        int variableNumber = 150 + 782 * i;
-                        Game1.spriteBatch.Draw(Input.buttonYImage, new Vector2(variableNumber, 488) , null, Color.White * transition, 0, Vector2.Zero, 0.5f, SpriteEffects.None, 0);
-                        Text.drawText("Purchase", 0, variableNumber + 48, 488, Input.buttonYColour * transition, Color.Black * transition);
+                        int purchaseX = 150 + 782 * i;
+                        Game1.spriteBatch.Draw(Input.buttonYImage, new Vector2(purchaseX, 488) , null, Color.White * transition, 0, Vector2.Zero, 0.5f, SpriteEffects.None, 0);
+                        Text.drawText("Purchase", 0, purchaseX + 48, 488, Input.buttonYColour * transition, Color.Black * transition);
                     }
                 }
 

@@ -151,15 +151,15 @@ namespace MinigameMarathon
                 float totalSize = (sizeTrans + sizeTrans2) * screenTrans;
                 // trans for moving to failed games
                 float transToMove;
-                // foo is this puzzle's slot in the failed list of its own column. A value of -1
+                // failedListSlot is this puzzle's slot in the failed list of its own column. A value of -1
                 // means it passed, and it fades out between frames 270 and 300 instead of moving.
-                int foo = i < 13 ? leftColumn.IndexOf(i) : rightColumn.IndexOf(i);
-                if (foo != -1)
+                int failedListSlot = i < 13 ? leftColumn.IndexOf(i) : rightColumn.IndexOf(i);
+                if (failedListSlot != -1)
                 {
                     // Failed puzzles slide to their retry slot over frames i+300 to i+330 and fade
                     // over i+360 to i+390. The i offset staggers the puzzles by one frame each.
                     transToMove = UsefulStuff.transition(i + 390, i + 360, frame, false, false, 1f);
-                    float ty = (float)(i < 13 ? failedGamesTopLeftColumn : failedGamesTopRightColumn) + foo * puzzleYGap;
+                    float ty = (float)(i < 13 ? failedGamesTopLeftColumn : failedGamesTopRightColumn) + failedListSlot * puzzleYGap;
                     float tx = UsefulStuff.transition(i + 300, i + 330, frame, true, true, 1f);
                     // Linear blend between the grid row and the slot in the failed list. For
                     // example, at tx = 0.5 with a grid row at 300 and a slot at 100, posY is 200.
