@@ -473,11 +473,13 @@ namespace MinigameMarathon
         {
             networkState = NetworkState.Searching;
             networkSearchingCancelled = false;
-            NetworkSession.BeginFind(networkSessionType, localGamers, networkSessionProperties, gamesFound, null);
 
             Network.succeedEvent = succeedEvent;
             Network.failEvent = failEvent;
             Network.networkSessionType = networkSessionType;
+            // Started once the callbacks are stored, since gamesFound may run at once on another
+            // thread.
+            NetworkSession.BeginFind(networkSessionType, localGamers, networkSessionProperties, gamesFound, null);
         }
 
         private static void gamesFound(IAsyncResult result)
