@@ -294,8 +294,8 @@ namespace MinigameMarathon
 
                 // The picture and score are stored by controller index, matching the lookups in
                 // getGamerPictureControllerIndex and getGamerScoreControllerIndex.
-                using (System.IO.Stream gamerPicture = gamerProfile.GetGamerPicture())
-                    gamerPictures[playerIndexToInt(gamer.PlayerIndex)] = Texture2D.FromStream(game.GraphicsDevice, gamerPicture);
+                using (System.IO.Stream pictureStream = gamerProfile.GetGamerPicture())
+                    gamerPictures[playerIndexToInt(gamer.PlayerIndex)] = Texture2D.FromStream(game.GraphicsDevice, pictureStream);
                 gamerScores[playerIndexToInt(gamer.PlayerIndex)] = gamerProfile.GamerScore;
             }
             catch

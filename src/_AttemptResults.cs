@@ -151,8 +151,9 @@ namespace MinigameMarathon
                 float totalSize = (sizeTrans + sizeTrans2) * screenTrans;
                 // trans for moving to failed games
                 float transToMove;
-                // failedListSlot is this puzzle's slot in the failed list of its own column. A value of -1
-                // means it passed, and it fades out between frames 270 and 300 instead of moving.
+                // failedListSlot is this puzzle's slot in the failed list of its own column. A value
+                // of -1 means it passed, and it fades out between frames 270 and 300 instead of
+                // moving.
                 int failedListSlot = i < 13 ? leftColumn.IndexOf(i) : rightColumn.IndexOf(i);
                 if (failedListSlot != -1)
                 {
